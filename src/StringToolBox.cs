@@ -1,0 +1,9 @@
+namespace CoreClassLibrary
+{
+    /// <summary>
+    /// 字串功能擴充
+    /// </summary>
+    public class StringToolBox
+    {
+    }
+}

@@ -1,0 +1,128 @@
+// Stand-in for Microsoft Excel: writes the in-memory workbook as a real .xls file through NPOI, or a sheet as CSV.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using NPOI.SS.Util;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    internal static class WorkbookWriter
+    {
+        /// <summary>
+        /// Each sheet with its name, visibility, cells, column formats, merged areas and pictures.
+        /// </summary>
+        internal static void SaveXls(Workbook book, string path)
+        {
+            HSSFWorkbook workbook = new HSSFWorkbook();
+            Dictionary<string, ICellStyle> styles = new Dictionary<string, ICellStyle>();
+            List<Worksheet> sheets = book.Sheets.All;
+            for (int i = 0; i < sheets.Count; i++)
+            {
+                Worksheet source = sheets[i];
+                ISheet sheet = workbook.CreateSheet(source.Name);
+                if (source.Visible == XlSheetVisibility.xlSheetHidden)
+                    workbook.SetSheetHidden(i, SheetState.Hidden);
+                foreach (var format in source.ColumnFormats)
+                    sheet.SetDefaultColumnStyle(format.Key - 1, Style(workbook, styles, new Cell { Format = format.Value }));
+                foreach (var entry in source.CellEntries)
+                {
+                    IRow row = sheet.GetRow(entry.Key.Row - 1) ?? sheet.CreateRow(entry.Key.Row - 1);
+                    WriteCell(row.CreateCell(entry.Key.Column - 1), entry.Value, Style(workbook, styles, entry.Value));
+                }
+                foreach (int[] m in source.MergedAreas)
+                    sheet.AddMergedRegion(new CellRangeAddress(m[0] - 1, m[2] - 1, m[1] - 1, m[3] - 1));
+                foreach (Picture picture in source.PictureList)
+                    AddPicture(workbook, sheet, picture);
+            }
+            int firstVisible = sheets.FindIndex(s => s.Visible != XlSheetVisibility.xlSheetHidden);
+            if (firstVisible > 0)
+            {
+                workbook.SetActiveSheet(firstVisible);
+                workbook.SetSelectedTab(firstVisible);
+            }
+            using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write))
+                workbook.Write(stream);
+        }
+
+        /// <summary>
+        /// The sheet's used area as comma-separated text; a field with a comma, quote or line break is quoted.
+        /// </summary>
+        internal static void SaveCsv(Worksheet sheet, string path)
+        {
+            var keys = sheet.CellEntries.Where(p => p.Value.Value != null).Select(p => p.Key).ToList();
+            StringBuilder text = new StringBuilder();
+            if (keys.Count > 0)
+            {
+                for (int row = keys.Min(k => k.Row); row <= keys.Max(k => k.Row); row++)
+                {
+                    List<string> fields = new List<string>();
+                    for (int column = keys.Min(k => k.Column); column <= keys.Max(k => k.Column); column++)
+                    {
+                        string field = sheet.GetText(row, column);
+                        if (field.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+                            field = "\"" + field.Replace("\"", "\"\"") + "\"";
+                        fields.Add(field);
+                    }
+                    text.Append(string.Join(",", fields)).Append("\r\n");
+                }
+            }
+            File.WriteAllText(path, text.ToString(), Encoding.Default);
+        }
+
+        private static void WriteCell(ICell cell, Cell source, ICellStyle style)
+        {
+            if (source.Value is string)
+                cell.SetCellValue((string)source.Value);
+            else if (source.Value is bool)
+                cell.SetCellValue((bool)source.Value);
+            else if (source.Value is DateTime)
+                cell.SetCellValue((DateTime)source.Value);
+            else if (source.Value != null)
+                cell.SetCellValue(Convert.ToDouble(source.Value, CultureInfo.InvariantCulture));
+            if (style != null)
+                cell.CellStyle = style;
+        }
+
+        private static ICellStyle Style(HSSFWorkbook workbook, Dictionary<string, ICellStyle> styles, Cell cell)
+        {
+            bool centerH = cell.HorizontalAlignment != null && Convert.ToInt32(cell.HorizontalAlignment) == (int)XlHAlign.xlHAlignCenter;
+            bool centerV = cell.VerticalAlignment != null && Convert.ToInt32(cell.VerticalAlignment) == (int)XlVAlign.xlVAlignCenter;
+            if (cell.Format == null && !centerH && !centerV)
+                return null;
+            string key = cell.Format + "|" + centerH + "|" + centerV;
+            ICellStyle style;
+            if (!styles.TryGetValue(key, out style))
+            {
+                style = workbook.CreateCellStyle();
+                if (cell.Format != null)
+                    style.DataFormat = workbook.CreateDataFormat().GetFormat(cell.Format);
+                if (centerH) style.Alignment = HorizontalAlignment.Center;
+                if (centerV) style.VerticalAlignment = VerticalAlignment.Center;
+                styles[key] = style;
+            }
+            return style;
+        }
+
+        /// <summary>
+        /// Places the picture by its position in points over the sheet's standard column widths and row heights.
+        /// </summary>
+        private static void AddPicture(HSSFWorkbook workbook, ISheet sheet, Picture picture)
+        {
+            string extension = Path.GetExtension(picture.File).ToLowerInvariant();
+            PictureType type = extension == ".png" ? PictureType.PNG : extension == ".bmp" ? PictureType.DIB : PictureType.JPEG;
+            int index = workbook.AddPicture(File.ReadAllBytes(picture.File), type);
+            double left = picture.Left / Worksheet.ColumnWidth, top = picture.Top / Worksheet.RowHeight;
+            double right = (picture.Left + picture.Width) / Worksheet.ColumnWidth, bottom = (picture.Top + picture.Height) / Worksheet.RowHeight;
+            HSSFClientAnchor anchor = new HSSFClientAnchor(
+                (int)((left % 1) * 1023), (int)((top % 1) * 255), (int)((right % 1) * 1023), (int)((bottom % 1) * 255),
+                (int)left, (int)top, (int)right, (int)bottom);
+            IDrawing drawing = sheet.DrawingPatriarch ?? sheet.CreateDrawingPatriarch();
+            drawing.CreatePicture(anchor, index);
+        }
+    }
+}
