@@ -41,7 +41,7 @@ namespace CoreClassLibrary
                 while (Result.Rows.Count != aCount)
                 {
                     //随机下标
-                    int rand = CoreClassLibrary.IntToolBox.GetRandom(0, DT_Num, Result.Rows.Count);    //随机
+                    int rand = CoreClassLibrary.IntToolBox.GetRandom(0, DT_Num - 1, Result.Rows.Count);    //随机
 
                     //继续验证下标是否存在(判断该用户是否已经被抽取)
                     Int32 iUserID = CoreClassLibrary.ChangeToolBox.ToInt(PersonDT.Rows[rand][TableKey]);
