@@ -71,7 +71,7 @@ namespace Microsoft.Office.Interop.Excel
                     text.Append(string.Join(",", fields)).Append("\r\n");
                 }
             }
-            File.WriteAllText(path, text.ToString(), Encoding.Default);
+            File.WriteAllBytes(path, Encoding.Default.GetBytes(text.ToString()));
         }
 
         private static void WriteCell(ICell cell, Cell source, ICellStyle style)

@@ -1,0 +1,148 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Net;
+using System.Text;
+using NPOI.HSSF.UserModel;
+using Xunit;
+
+namespace CoreClassLibrary.Tests
+{
+    /// <summary>
+    /// The jobs that answer through HttpContext.Current, run in a real ASP.NET application.
+    /// </summary>
+    public class SiteTests : IClassFixture<TestSite>
+    {
+        private readonly TestSite site;
+
+        public SiteTests(TestSite site)
+        {
+            this.site = site;
+        }
+
+        private string Text(string query, Encoding encoding = null)
+        {
+            return (encoding ?? Encoding.UTF8).GetString(TestSite.Body(site.Get(query)));
+        }
+
+        [Fact]
+        public void BindDownloadCSV_SendsBig5CsvAsAttachment()
+        {
+            HttpWebResponse response = site.Get("job=csv");
+            Assert.Equal("application/vnd.ms-excel", response.ContentType.Split(';')[0]);
+            Assert.Equal("attachment; filename=people.csv;", response.Headers["Content-Disposition"]);
+            string csv = Encoding.GetEncoding(950).GetString(TestSite.Body(response));
+            Assert.Equal(new[] { "\"姓名\",\"note\"", "\"陳大文\",\"say 'hi', then go\"", "\"Amy\",\"\"" },
+                csv.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        [Fact]
+        public void GetHttpFile_SendsTheTextAsExcelAttachment()
+        {
+            HttpWebResponse response = site.Get("job=httpfile&text=" + Uri.EscapeDataString("名稱\t值"));
+            Assert.Equal("attachment; filename=report.xls;", response.Headers["Content-Disposition"]);
+            Assert.Equal("application/vnd.ms-excel; charset=utf-8", response.ContentType);
+            Assert.Equal("名稱\t值", Encoding.UTF8.GetString(TestSite.Body(response)));
+        }
+
+        [Fact]
+        public void BindJs_WritesScriptsIntoTheResponse()
+        {
+            Assert.Equal("<script language=JavaScript>var a = 1;</script>", Text("job=jscode&code=" + Uri.EscapeDataString("var a = 1;")));
+            Assert.Equal("<script language=JavaScript>alert('it\\u0027s');</script>", Text("job=jsmsg&msg=it's"));
+            Assert.Equal("<script language=JavaScript>alert('ok');location.href = 'a.aspx?x=1\\u0026y=2';</script>",
+                Text("job=jsmsg&msg=ok&url=" + Uri.EscapeDataString("a.aspx?x=1&y=2")));
+            Assert.Equal("<script language=JavaScript>alert('ok');history.back();</script>", Text("job=jsmsg&msg=ok&back=true"));
+            Assert.Equal("<script language=JavaScript>alert('ok');</script>", Text("job=jsmsg&msg=ok&back=false"));
+        }
+
+        [Fact]
+        public void PagerStrHTML_LinksKeepTheOtherQueryValues()
+        {
+            string html = Text("job=pager&records=95&keyword=a%20b&page=3");
+            Assert.Contains("/jobs.ashx?job=pager&records=95&keyword=a+b&page=1\">首頁</a>", html);
+            Assert.Contains("&keyword=a+b&page=2\">上一頁</a>", html);
+            Assert.Contains("&keyword=a+b&page=4\">下一頁</a>", html);
+            Assert.Contains("&keyword=a+b&page=10\">末頁</a>", html);
+            Assert.Contains("<option value=\"3\" selected =selected  >3</option>", html);
+            Assert.Contains("<option value=\"10\">10</option></select>", html);
+        }
+
+        [Fact]
+        public void PagerStrHTML_PastTheLastPageShowsTheLast()
+        {
+            string html = Text("job=pager&records=25&page=9");
+            Assert.Contains("<option value=\"3\" selected =selected  >3</option>", html);
+            Assert.Contains("page=3\">下一頁</a>", html);
+        }
+
+        [Theory]
+        [InlineData("column", "table")]
+        [InlineData("column", "array")]
+        [InlineData("caky", "table")]
+        [InlineData("caky", "array")]
+        [InlineData("line", "table")]
+        [InlineData("line", "array")]
+        public void Charts_DrawAJpegIntoTheResponse(string type, string source)
+        {
+            using (Bitmap chart = new Bitmap(new MemoryStream(TestSite.Body(site.Get("job=chart&type=" + type + "&source=" + source)))))
+            {
+                Assert.Equal(400, chart.Width);
+                Assert.Equal(300, chart.Height);
+                Color legend = chart.GetPixel(400 - 90 + 10, 40 + 5);
+                Assert.True(legend.R > 200 && legend.G < 60 && legend.B < 60 || type == "line", "the first legend box is red");
+                Color snow = chart.GetPixel(200, 30);
+                Assert.True(snow.R > 240 && snow.G > 240 && snow.B > 240);
+            }
+        }
+
+        [Theory]
+        [InlineData("FixSize", 50, 40, 50, 40)]
+        [InlineData("FixByWidth", 50, 0, 50, 25)]
+        [InlineData("FixByHeight", 0, 20, 40, 20)]
+        [InlineData("LimitSize", 100, 20, 40, 20)]
+        [InlineData("LimitEnlargeSize", 400, 400, 400, 200)]
+        public void Resize_RewritesTheImageAtTheVirtualPath(string mode, int width, int height, int expectedWidth, int expectedHeight)
+        {
+            string name = "img/" + mode + ".png";
+            Directory.CreateDirectory(Path.Combine(site.Folder, "img"));
+            using (Bitmap image = new Bitmap(200, 100))
+                image.Save(Path.Combine(site.Folder, name), System.Drawing.Imaging.ImageFormat.Png);
+            Assert.Equal("done", Text("job=resize&path=~/" + name + "&mode=" + mode + "&w=" + width + "&h=" + height));
+            using (Bitmap resized = new Bitmap(new MemoryStream(File.ReadAllBytes(Path.Combine(site.Folder, name)))))
+                Assert.Equal(new Size(expectedWidth, expectedHeight), resized.Size);
+            Assert.Empty(Directory.GetFiles(Path.Combine(site.Folder, "img"), "*-*-*-*-*.png"));
+        }
+
+        [Fact]
+        public void GenValidImg_KeepsTheCodeInSessionAndSendsAJpeg()
+        {
+            Directory.CreateDirectory(Path.Combine(site.Folder, "img"));
+            using (Bitmap background = new Bitmap(80, 30))
+                background.Save(Path.Combine(site.Folder, "img/background.png"), System.Drawing.Imaging.ImageFormat.Png);
+            HttpWebResponse response = site.Get("job=validimg");
+            Assert.Equal("image/Jpeg", response.ContentType);
+            using (Bitmap image = new Bitmap(new MemoryStream(TestSite.Body(response))))
+                Assert.Equal(new Size(80, 30), image.Size);
+            string code = Text("job=validcode");
+            Assert.Matches("^[ABCDEFGH2345]{4}$", code);
+        }
+
+        [Fact]
+        public void OutputExcelFile_SendsTheSavedWorkbook()
+        {
+            HttpWebResponse response = site.Get("job=excel");
+            Assert.Equal("attachment;FileName=" + Uri.EscapeDataString("報表.xls"), response.Headers["Content-Disposition"], StringComparer.OrdinalIgnoreCase);
+            HSSFWorkbook book = new HSSFWorkbook(new MemoryStream(TestSite.Body(response)));
+            Assert.Equal("陳大文", book.GetSheetAt(0).GetRow(1).GetCell(0).StringCellValue);
+        }
+
+        [Fact]
+        public void OutputCSVFile_SendsTheSheetAsCsv()
+        {
+            HttpWebResponse response = site.Get("job=excel&format=csv");
+            Assert.EndsWith(Uri.EscapeDataString(".csv"), response.Headers["Content-Disposition"]);
+            Assert.Equal("姓名,note\r\n陳大文,\"say \"\"hi\"\", then go\"\r\nAmy,\r\n", Encoding.UTF8.GetString(TestSite.Body(response)));
+        }
+    }
+}
