@@ -97,7 +97,8 @@ namespace SqlServerStandIn
 
         /// <summary>
         /// sp_executesql (procedure id 10) runs its first parameter as text with the parameters after the
-        /// second; any other name is called as a MariaDB stored procedure.
+        /// second; any other name is called as a MariaDB stored procedure. MariaDB sets output parameters only
+        /// in procedure calls; in text they go back as they came.
         /// </summary>
         private void RunRpc(byte[] message, TdsWriter reply)
         {
@@ -118,7 +119,7 @@ namespace SqlServerStandIn
                 foreach (RpcParameter p in passed)
                 {
                     MySqlParameter parameter = command.Parameters.AddWithValue(p.Name, p.Value ?? DBNull.Value);
-                    if (p.Output) parameter.Direction = p.Value == null ? ParameterDirection.Output : ParameterDirection.InputOutput;
+                    if (p.Output && !executeSql) parameter.Direction = p.Value == null ? ParameterDirection.Output : ParameterDirection.InputOutput;
                 }
                 Execute(command, reply, 0xFF);
                 reply.ReturnStatus(0);
