@@ -56,6 +56,15 @@ namespace CoreClassLibrary.Tests
             Assert.Equal("<script language=JavaScript>alert('ok');</script>", Text("job=jsmsg&msg=ok&back=false"));
         }
 
+        /// <summary>
+        /// Rendering a control outside a site makes Mono read configuration as a site's, so it runs here.
+        /// </summary>
+        [Fact]
+        public void RenderHTML_GivesTheControlsMarkup()
+        {
+            Assert.Equal("<span id=\"note\">Hi &amp; bye</span>||", Text("job=render&text=" + Uri.EscapeDataString("Hi &amp; bye")));
+        }
+
         [Fact]
         public void PagerStrHTML_LinksKeepTheOtherQueryValues()
         {

@@ -6,10 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using Xunit;
 
-// Mono's configuration system can hand a test machine.config's LocalSqlServer when test classes first read
-// their configuration at the same time, so the classes run one after another.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace CoreClassLibrary.Tests
 {
     /// <summary>

@@ -141,13 +141,6 @@ namespace CoreClassLibrary.Tests
             Assert.Equal("", ControlToolBox.SetCBLValue(list, "a,b", ","));
             Assert.Equal("a,b,", ControlToolBox.GetCBLValue(list, ","));
         }
-
-        [Fact]
-        public void RenderHTML_GivesTheControlsMarkup()
-        {
-            Assert.Equal("<span id=\"note\">Hi &amp; bye</span>", ControlToolBox.RenderHTML(new Label { ID = "note", Text = "Hi &amp; bye" }));
-            Assert.Equal("", ControlToolBox.RenderHTML(null));
-        }
     }
 
     public class FileToolBoxTests

@@ -31,6 +31,10 @@ public class Jobs : IHttpHandler, IRequiresSessionState
                 else if (q["back"] != null) ScriptToolBox.BindJsMsg(q["msg"], bool.Parse(q["back"]));
                 else ScriptToolBox.BindJsMsg(q["msg"]);
                 break;
+            case "render":
+                context.Response.Write(ControlToolBox.RenderHTML(new System.Web.UI.WebControls.Label { ID = "note", Text = q["text"] }));
+                context.Response.Write("|" + ControlToolBox.RenderHTML(null) + "|");
+                break;
             case "pager":
                 context.Response.Write(new Pager(int.Parse(q["page"]), 10, int.Parse(q["records"])).PagerStrHTML());
                 break;
