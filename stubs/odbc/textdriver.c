@@ -199,12 +199,6 @@ SQLRETURN SQL_API SQLFreeStmt(SQLHSTMT handle, SQLUSMALLINT option)
     return SQL_SUCCESS;
 }
 
-SQLRETURN SQL_API SQLCloseCursor(SQLHSTMT handle)
-{
-    free_result(handle);
-    return SQL_SUCCESS;
-}
-
 SQLRETURN SQL_API SQLSetEnvAttr(SQLHENV env, SQLINTEGER attribute, SQLPOINTER value, SQLINTEGER length)
 {
     return SQL_SUCCESS;
@@ -252,19 +246,7 @@ SQLRETURN SQL_API SQLDisconnect(SQLHDBC dbc)
 
 SQLRETURN SQL_API SQLGetInfo(SQLHDBC dbc, SQLUSMALLINT type, SQLPOINTER value, SQLSMALLINT length, SQLSMALLINT *written)
 {
-    const char *text = NULL;
-    switch (type)
-    {
-    case SQL_DRIVER_ODBC_VER: text = "03.00"; break;
-    case SQL_DBMS_NAME: text = "TEXT"; break;
-    case SQL_DBMS_VER: text = "01.00.0000"; break;
-    case SQL_DRIVER_NAME: text = "textdriver.so"; break;
-    case SQL_DRIVER_VER: text = "01.00.0000"; break;
-    case SQL_IDENTIFIER_QUOTE_CHAR: text = "`"; break;
-    case SQL_CATALOG_NAME_SEPARATOR: text = "."; break;
-    case SQL_SEARCH_PATTERN_ESCAPE: text = "\\"; break;
-    }
-    if (text) return copy_out(text, value, length, written, 1);
+    if (type == SQL_DRIVER_ODBC_VER) return copy_out("03.00", value, length, written, 1);
     if (value) *(SQLUINTEGER *)value = 0;
     if (written) *written = sizeof(SQLUINTEGER);
     return SQL_SUCCESS;
@@ -320,49 +302,16 @@ SQLRETURN SQL_API SQLMoreResults(SQLHSTMT handle)
     return SQL_NO_DATA;
 }
 
-SQLRETURN SQL_API SQLDescribeCol(SQLHSTMT handle, SQLUSMALLINT column, SQLCHAR *name, SQLSMALLINT length,
-    SQLSMALLINT *written, SQLSMALLINT *type, SQLULEN *size, SQLSMALLINT *digits, SQLSMALLINT *nullable)
-{
-    Stmt *s = handle;
-    if (column < 1 || column > s->columns) { set_diag(&s->diag, "07009", "Text driver: no such column"); return SQL_ERROR; }
-    if (type) *type = SQL_VARCHAR;
-    if (size) *size = 255;
-    if (digits) *digits = 0;
-    if (nullable) *nullable = SQL_NULLABLE;
-    return copy_out(s->names[column - 1], name, length, written, 1);
-}
-
 SQLRETURN SQL_API SQLColAttribute(SQLHSTMT handle, SQLUSMALLINT column, SQLUSMALLINT field, SQLPOINTER text,
     SQLSMALLINT length, SQLSMALLINT *written, SQLLEN *number)
 {
     Stmt *s = handle;
     if (column < 1 || column > s->columns) { set_diag(&s->diag, "07009", "Text driver: no such column"); return SQL_ERROR; }
-    switch (field)
-    {
-    case SQL_DESC_NAME: case SQL_DESC_LABEL: case SQL_DESC_BASE_COLUMN_NAME: case SQL_COLUMN_NAME:
+    if (field == SQL_DESC_NAME)
         return copy_out(s->names[column - 1], text, length, written, 1);
-    case SQL_DESC_TYPE_NAME:
-        return copy_out("VARCHAR", text, length, written, 1);
-    case SQL_DESC_TYPE: case SQL_DESC_CONCISE_TYPE:
-        if (number) *number = SQL_VARCHAR;
-        break;
-    case SQL_DESC_LENGTH: case SQL_DESC_OCTET_LENGTH: case SQL_DESC_DISPLAY_SIZE: case SQL_COLUMN_LENGTH:
-        if (number) *number = 255;
-        break;
-    case SQL_DESC_NULLABLE:
-        if (number) *number = SQL_NULLABLE;
-        break;
-    case SQL_DESC_SEARCHABLE:
-        if (number) *number = SQL_PRED_SEARCHABLE;
-        break;
-    case SQL_DESC_UNSIGNED:
-        if (number) *number = SQL_TRUE;
-        break;
-    default:
-        if (text && length > 0) *(char *)text = '\0';
-        if (written) *written = 0;
-        if (number) *number = 0;
-    }
+    if (number) *number = field == SQL_DESC_CONCISE_TYPE ? SQL_VARCHAR : 0;
+    if (text && length > 0) *(char *)text = '\0';
+    if (written) *written = 0;
     return SQL_SUCCESS;
 }
 
@@ -420,11 +369,6 @@ SQLRETURN SQL_API SQLGetDiagRec(SQLSMALLINT type, SQLHANDLE handle, SQLSMALLINT 
     if (state) memcpy(state, d->state, 6);
     if (native) *native = 0;
     return copy_out(d->message, message, length, written, 1);
-}
-
-SQLRETURN SQL_API SQLEndTran(SQLSMALLINT type, SQLHANDLE handle, SQLSMALLINT completion)
-{
-    return SQL_SUCCESS;
 }
 
 /* unixODBC reads a driver's errors through SQLGetDiagField and SQLGetDiagRec together. */
