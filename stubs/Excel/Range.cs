@@ -73,11 +73,6 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public object Value2
         {
-            get
-            {
-                Cell cell = sheet.GetCell(Row1, Column1);
-                return cell == null ? null : cell.Value;
-            }
             set
             {
                 Array array = value as Array;
@@ -96,7 +91,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public object FormulaArray
         {
-            get { return Value2; }
             set { Value2 = value; }
         }
 
@@ -105,11 +99,6 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public object NumberFormat
         {
-            get
-            {
-                Cell cell = sheet.GetCell(Row1, Column1);
-                return cell == null || cell.Format == null ? "General" : cell.Format;
-            }
             set
             {
                 if (kind == RangeKind.Columns)
@@ -127,22 +116,16 @@ namespace Microsoft.Office.Interop.Excel
 
         public object MergeCells
         {
-            get { return sheet.IsMerged(Row1, Column1); }
-            set
-            {
-                sheet.Merge(Row1, Column1, Row2, Column2, (bool)value);
-            }
+            set { sheet.Merge(Row1, Column1, Row2, Column2, (bool)value); }
         }
 
         public object HorizontalAlignment
         {
-            get { return sheet.CellAt(Row1, Column1).HorizontalAlignment; }
             set { ForEachCell((row, column) => sheet.CellAt(row, column).HorizontalAlignment = value); }
         }
 
         public object VerticalAlignment
         {
-            get { return sheet.CellAt(Row1, Column1).VerticalAlignment; }
             set { ForEachCell((row, column) => sheet.CellAt(row, column).VerticalAlignment = value); }
         }
 

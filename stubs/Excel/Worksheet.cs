@@ -187,11 +187,6 @@ namespace Microsoft.Office.Interop.Excel
             if (merge) merges.Add(new[] { row1, column1, row2, column2 });
         }
 
-        internal bool IsMerged(int row, int column)
-        {
-            return merges.Any(m => Overlaps(m, row, column, row, column));
-        }
-
         /// <summary>
         /// Removes the values of an area, and with formatsToo its formats and merged areas as well.
         /// </summary>
