@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using NPOI.HSSF.UserModel;
@@ -128,11 +129,18 @@ namespace CoreClassLibrary.Tests
         {
             Directory.CreateDirectory(Path.Combine(site.Folder, "img"));
             using (Bitmap background = new Bitmap(80, 30))
+            {
+                using (Graphics g = Graphics.FromImage(background))
+                    g.Clear(Color.White);
                 background.Save(Path.Combine(site.Folder, "img/background.png"), System.Drawing.Imaging.ImageFormat.Png);
+            }
             HttpWebResponse response = site.Get("job=validimg");
             Assert.Equal("image/Jpeg", response.ContentType);
             using (Bitmap image = new Bitmap(new MemoryStream(TestSite.Body(response))))
+            {
                 Assert.Equal(new Size(80, 30), image.Size);
+                Assert.Contains(Enumerable.Range(0, 80 * 30).Select(i => image.GetPixel(i % 80, i / 80)), p => p.R < 80 && p.G < 80 && p.B < 80);
+            }
             string code = Text("job=validcode");
             Assert.Matches("^[ABCDEFGH2345]{4}$", code);
         }
