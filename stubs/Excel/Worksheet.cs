@@ -85,7 +85,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// Copies the sheet, with a new name as Excel gives it, before Before or after After, and activates it.
+        /// Copies the sheet after After, with a new name as Excel gives it, and activates it.
         /// </summary>
         public void Copy(object Before, object After)
         {
@@ -97,9 +97,7 @@ namespace Microsoft.Office.Interop.Excel
             } while (book.Sheets.All.Any(s => s.Name == name));
             Worksheet copy = new Worksheet(book, name);
             copy.Load(cells, columnFormats, merges, pictures);
-            int position = Before is Worksheet ? ((Worksheet)Before).Index - 1
-                : After is Worksheet ? ((Worksheet)After).Index : Index;
-            book.Sheets.Insert(position, copy);
+            book.Sheets.Insert(((Worksheet)After).Index, copy);
             book.ActiveSheet = copy;
         }
 
@@ -220,7 +218,7 @@ namespace Microsoft.Office.Interop.Excel
                 if (key.Item1 >= 1 && key.Item1 <= MaxRows && key.Item2 >= 1 && key.Item2 <= MaxColumns)
                     cells[key] = entry.Value;
             }
-            foreach (int[] m in merges.Where(m => m[0] >= row1 && m[2] <= row2 && m[1] >= column1 && m[3] <= column2))
+            foreach (int[] m in merges.Where(m => Within(m, row1, column1, row2, column2)))
             {
                 m[0] += rows; m[2] += rows; m[1] += columns; m[3] += columns;
             }
@@ -243,7 +241,7 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         internal List<KeyValuePair<(int Row, int Column), Cell>> Snapshot(int row1, int column1, int row2, int column2, List<int[]> mergedAreas)
         {
-            mergedAreas.AddRange(merges.Where(m => m[0] >= row1 && m[2] <= row2 && m[1] >= column1 && m[3] <= column2)
+            mergedAreas.AddRange(merges.Where(m => Within(m, row1, column1, row2, column2))
                 .Select(m => new[] { m[0] - row1, m[1] - column1, m[2] - row1, m[3] - column1 }));
             return cells.Where(p => Inside(p.Key, row1, column1, row2, column2))
                 .Select(p => new KeyValuePair<(int Row, int Column), Cell>((p.Key.Row - row1, p.Key.Column - column1), p.Value.Clone()))
@@ -265,6 +263,11 @@ namespace Microsoft.Office.Interop.Excel
         private static bool Inside((int Row, int Column) key, int row1, int column1, int row2, int column2)
         {
             return key.Row >= row1 && key.Row <= row2 && key.Column >= column1 && key.Column <= column2;
+        }
+
+        private static bool Within(int[] m, int row1, int column1, int row2, int column2)
+        {
+            return Inside((m[0], m[1]), row1, column1, row2, column2) && Inside((m[2], m[3]), row1, column1, row2, column2);
         }
 
         private static bool Overlaps(int[] m, int row1, int column1, int row2, int column2)

@@ -104,14 +104,15 @@ namespace SqlServerStandIn
         {
             TdsReader reader = new TdsReader(message, BitConverter.ToInt32(message, 0));
             int nameLength = reader.UShort();
-            string name = nameLength == 0xFFFF ? "#" + reader.UShort() : reader.Unicode(nameLength);
+            int procedureId = nameLength == 0xFFFF ? reader.UShort() : 0;
+            string name = procedureId == 0 ? reader.Unicode(nameLength) : null;
             reader.UShort();
             List<RpcParameter> parameters = new List<RpcParameter>();
             while (!reader.AtEnd)
                 parameters.Add(reader.Parameter());
-            bool executeSql = name == "#10" || name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase);
-            if (!executeSql && name.StartsWith("#"))
-                throw new NotSupportedException("Procedure id " + name.Substring(1) + " is not served");
+            bool executeSql = procedureId == 10 || "sp_executesql".Equals(name, StringComparison.OrdinalIgnoreCase);
+            if (procedureId != 0 && !executeSql)
+                throw new NotSupportedException("Procedure id " + procedureId + " is not served");
             List<RpcParameter> passed = executeSql ? parameters.Skip(2).ToList() : parameters;
             using (MySqlCommand command = new MySqlCommand(executeSql ? (string)parameters[0].Value : name, connection))
             {
