@@ -70,10 +70,11 @@ namespace CoreClassLibrary.Tests
         public void PagerStrHTML_LinksKeepTheOtherQueryValues()
         {
             string html = Text("job=pager&records=95&keyword=a%20b&page=3");
-            Assert.Contains("/jobs.ashx?job=pager&records=95&keyword=a+b&page=1\">首頁</a>", html);
-            Assert.Contains("&keyword=a+b&page=2\">上一頁</a>", html);
-            Assert.Contains("&keyword=a+b&page=4\">下一頁</a>", html);
-            Assert.Contains("&keyword=a+b&page=10\">末頁</a>", html);
+            string link = "href=\"http://127.0.0.1:" + site.Port + "/jobs.ashx?job=pager&records=95&keyword=a+b&page=";
+            Assert.Contains(link + "1\">首頁</a>", html);
+            Assert.Contains(link + "2\">上一頁</a>", html);
+            Assert.Contains(link + "4\">下一頁</a>", html);
+            Assert.Contains(link + "10\">末頁</a>", html);
             Assert.Contains("<option value=\"3\" selected =selected  >3</option>", html);
             Assert.Contains("<option value=\"10\">10</option></select>", html);
         }

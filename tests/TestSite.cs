@@ -14,7 +14,7 @@ namespace CoreClassLibrary.Tests
     public sealed class TestSite : IDisposable
     {
         private readonly Process process;
-        private readonly int port;
+        public readonly int Port;
         public readonly string Folder;
         public readonly CookieContainer Cookies = new CookieContainer();
 
@@ -29,9 +29,9 @@ namespace CoreClassLibrary.Tests
                 File.Copy(file, Path.Combine(bin, Path.GetFileName(file)), true);
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "WebHost.exe") + "\" \"" + Folder + "\" " + port)
+            process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "WebHost.exe") + "\" \"" + Folder + "\" " + Port)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -41,7 +41,7 @@ namespace CoreClassLibrary.Tests
 
         public HttpWebResponse Get(string query)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + port + "/jobs.ashx?" + query);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + Port + "/jobs.ashx?" + query);
             request.CookieContainer = Cookies;
             request.Timeout = 60000;
             try

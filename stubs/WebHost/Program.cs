@@ -41,7 +41,7 @@ namespace WebHost
             }
             string path = request.Url.AbsolutePath.TrimStart('/');
             string query = request.Url.Query.TrimStart('?');
-            Reply reply = host.Process(path, query, request.HttpMethod, headers.ToArray());
+            Reply reply = host.Process(path, query, request.HttpMethod, headers.ToArray(), request.Url.Host, request.LocalEndPoint.Port);
             HttpListenerResponse response = context.Response;
             response.StatusCode = reply.Status;
             for (int i = 0; i < reply.Headers.Length; i += 2)
@@ -73,9 +73,12 @@ namespace WebHost
             return null;
         }
 
-        public Reply Process(string page, string query, string verb, string[] headers)
+        /// <summary>
+        /// serverName and port are what the request came to, so that Request.Url is the address that was asked for.
+        /// </summary>
+        public Reply Process(string page, string query, string verb, string[] headers, string serverName, int port)
         {
-            Request request = new Request(page, query, verb, headers);
+            Request request = new Request(page, query, verb, headers, serverName, port);
             HttpRuntime.ProcessRequest(request);
             request.Finished.WaitOne();
             return new Reply { Status = request.Status, Headers = request.ResponseHeaders.ToArray(), Body = request.Body.ToArray() };
@@ -85,16 +88,20 @@ namespace WebHost
     internal class Request : SimpleWorkerRequest
     {
         private readonly string verb;
+        private readonly string serverName;
+        private readonly int port;
         private readonly Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public readonly ManualResetEvent Finished = new ManualResetEvent(false);
         public readonly List<string> ResponseHeaders = new List<string>();
         public readonly MemoryStream Body = new MemoryStream();
         public int Status = 200;
 
-        public Request(string page, string query, string verb, string[] headerPairs)
+        public Request(string page, string query, string verb, string[] headerPairs, string serverName, int port)
             : base(page, query, TextWriter.Null)
         {
             this.verb = verb;
+            this.serverName = serverName;
+            this.port = port;
             for (int i = 0; i < headerPairs.Length; i += 2)
                 headers[headerPairs[i]] = headerPairs[i + 1];
         }
@@ -102,6 +109,16 @@ namespace WebHost
         public override string GetHttpVerbName()
         {
             return verb;
+        }
+
+        public override string GetServerName()
+        {
+            return serverName;
+        }
+
+        public override int GetLocalPort()
+        {
+            return port;
         }
 
         public override string GetKnownRequestHeader(int index)
