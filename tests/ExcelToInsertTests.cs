@@ -13,12 +13,20 @@ namespace CoreClassLibrary.Tests
     /// </summary>
     public class ExcelToInsertTests
     {
+        /// <summary>
+        /// As one string: a collection's items compare through the culture, which passes over NUL characters.
+        /// </summary>
+        private static string Header(DataTable dt)
+        {
+            return string.Join(",", dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+        }
+
         private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 
         public ExcelToInsertTests()
         {
             Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "people.csv"), "id,name,note\r\n1,陳大文,\"a, \"\"quoted\"\" note\"\r\n2,Amy,\r\n", new UTF8Encoding(false));
+            File.WriteAllText(Path.Combine(folder, "客户.csv"), "编号,姓名,备注\r\n1,陳大文,\"a, \"\"quoted\"\" note\"\r\n2,Amy,\r\n", new UTF8Encoding(false));
         }
 
         private static string[][] Rows(DataTable dt)
@@ -29,16 +37,17 @@ namespace CoreClassLibrary.Tests
         [Fact]
         public void GetCsvData_ByFolderAndName()
         {
-            DataTable dt = ExcelToInsert.GetCsvData(folder, "people");
-            Assert.Equal(new[] { "id", "name", "note" }, dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            DataTable dt = ExcelToInsert.GetCsvData(folder, "客户");
+            Assert.Equal("编号,姓名,备注", Header(dt));
             Assert.Equal(new[] { new[] { "1", "陳大文", "a, \"quoted\" note" }, new[] { "2", "Amy", "" } }, Rows(dt));
-            Assert.Equal("people", dt.TableName);
+            Assert.Equal("客户", dt.TableName);
         }
 
         [Fact]
         public void GetCsvData_ByFullPath()
         {
-            DataTable dt = ExcelToInsert.GetCsvData(Path.Combine(folder, "people.csv"));
+            DataTable dt = ExcelToInsert.GetCsvData(Path.Combine(folder, "客户.csv"));
+            Assert.Equal("编号,姓名,备注", Header(dt));
             Assert.Equal(new[] { "2", "Amy", "" }, Rows(dt)[1]);
         }
 

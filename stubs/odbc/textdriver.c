@@ -302,17 +302,26 @@ SQLRETURN SQL_API SQLMoreResults(SQLHSTMT handle)
     return SQL_NO_DATA;
 }
 
-SQLRETURN SQL_API SQLColAttribute(SQLHSTMT handle, SQLUSMALLINT column, SQLUSMALLINT field, SQLPOINTER text,
+/* Mono's Odbc asks here for a column's name, answered in UTF-16 with its length in bytes; every column is text. */
+SQLRETURN SQL_API SQLColAttributeW(SQLHSTMT handle, SQLUSMALLINT column, SQLUSMALLINT field, SQLPOINTER text,
     SQLSMALLINT length, SQLSMALLINT *written, SQLLEN *number)
 {
     Stmt *s = handle;
     if (column < 1 || column > s->columns) { set_diag(&s->diag, "07009", "Text driver: no such column"); return SQL_ERROR; }
-    if (field == SQL_DESC_NAME)
-        return copy_out(s->names[column - 1], text, length, written, 1);
+    const unsigned char *name = (const unsigned char *)(field == SQL_DESC_NAME ? s->names[column - 1] : "");
     if (number) *number = field == SQL_DESC_CONCISE_TYPE ? SQL_VARCHAR : 0;
-    if (text && length > 0) *(char *)text = '\0';
-    if (written) *written = 0;
-    return SQL_SUCCESS;
+    size_t n = to_utf16(name, NULL), room = length > 0 ? (size_t)length / sizeof(SQLWCHAR) : 0;
+    SQLWCHAR *units = malloc((n + 1) * sizeof(SQLWCHAR));
+    to_utf16(name, units);
+    if (written) *written = (SQLSMALLINT)(n * sizeof(SQLWCHAR));
+    if (text && room > 0)
+    {
+        size_t part = n < room ? n : room - 1;
+        memcpy(text, units, part * sizeof(SQLWCHAR));
+        ((SQLWCHAR *)text)[part] = 0;
+    }
+    free(units);
+    return text && n >= room ? SQL_SUCCESS_WITH_INFO : SQL_SUCCESS;
 }
 
 SQLRETURN SQL_API SQLFetch(SQLHSTMT handle)
