@@ -144,6 +144,24 @@ namespace CoreClassLibrary.Tests
         }
 
         [Fact]
+        public void SetCells_StoresFormulasAndDatesAsExcelDoes()
+        {
+            ISheet sheet = Build(x =>
+            {
+                x.SetCellsFormulaR1C1(1, 3, ExcelToExport.ExcelFormat.String);
+                x.SetCells(new Hashtable { { "2,2", 12.5 }, { "3,2", "32.64" }, { "4,1", "=B2*2" }, { "1,3", "=B2" },
+                    { "6,1", new DateTime(2024, 3, 15) }, { "7,1", new DateTime(2024, 3, 15, 13, 5, 0) } });
+                x.SetCells(5, 2, "=SUM(B2:B3)");
+            }).GetSheetAt(0);
+            ICell sum = sheet.GetRow(4).GetCell(1), date = sheet.GetRow(5).GetCell(0), time = sheet.GetRow(6).GetCell(0);
+            Assert.Equal(new object[] { "SUM(B2:B3)", 45.14, "B2*2", 25.0 }, new object[] { sum.CellFormula, sum.NumericCellValue,
+                sheet.GetRow(3).GetCell(0).CellFormula, sheet.GetRow(3).GetCell(0).NumericCellValue });
+            Assert.Equal("=B2", sheet.GetRow(0).GetCell(2).StringCellValue);
+            Assert.Equal(new object[] { new DateTime(2024, 3, 15), "m/d/yy", new DateTime(2024, 3, 15, 13, 5, 0), "m/d/yy h:mm" },
+                new object[] { date.DateCellValue, date.CellStyle.GetDataFormatString(), time.DateCellValue, time.CellStyle.GetDataFormatString() });
+        }
+
+        [Fact]
         public void MergeCells_OnEverySheetOrOne()
         {
             HSSFWorkbook book = Build(x =>
@@ -160,6 +178,7 @@ namespace CoreClassLibrary.Tests
             Assert.Equal(HorizontalAlignment.Center, merged.CellStyle.Alignment);
             Assert.Equal(VerticalAlignment.Center, merged.CellStyle.VerticalAlignment);
             Assert.Equal("second", book.GetSheetAt(1).GetRow(3).GetCell(0).StringCellValue);
+            Assert.Equal(new[] { "all", "", "", "" }, new[] { 1, 2 }.SelectMany(r => Row(book.GetSheetAt(0), r, 2)));
         }
 
         [Fact]

@@ -160,7 +160,8 @@ namespace CoreClassLibrary.Tests
         {
             HttpWebResponse response = site.Get("job=excel&format=csv");
             Assert.EndsWith(Uri.EscapeDataString(".csv"), response.Headers["Content-Disposition"]);
-            Assert.Equal("姓名,note\r\n陳大文,\"say \"\"hi\"\", then go\"\r\nAmy,\r\n", Encoding.UTF8.GetString(TestSite.Body(response)));
+            Assert.Equal("姓名,note,\r\n陳大文,\"say \"\"hi\"\", then go\",\"￥1,234.50\"\r\nAmy,,\r\n3/15/2024 13:05,,\r\n2469,,\r\n",
+                Encoding.UTF8.GetString(TestSite.Body(response)));
         }
     }
 }

@@ -89,7 +89,7 @@ namespace Microsoft.Office.Interop.Excel
             object AddToMru, object TextCodepage, object TextVisualLayout, object Local)
         {
             if (FileFormat is XlFileFormat && (XlFileFormat)FileFormat == XlFileFormat.xlCSV)
-                WorkbookWriter.SaveCsv(ActiveSheet, (string)Filename);
+                WorkbookWriter.SaveCsv(this, (string)Filename);
             else
                 WorkbookWriter.SaveXls(this, (string)Filename);
         }

@@ -13,18 +13,28 @@ namespace Microsoft.Office.Interop.Excel
 {
     internal static class WorkbookWriter
     {
-        /// <summary>
-        /// Each sheet with its name, visibility, cells, column formats, merged areas and pictures.
-        /// </summary>
         internal static void SaveXls(Workbook book, string path)
+        {
+            HSSFWorkbook workbook = Build(book);
+            using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write))
+                workbook.Write(stream);
+        }
+
+        /// <summary>
+        /// Each sheet with its name, visibility, cells, column formats, merged areas and pictures; every formula
+        /// is evaluated, so that its result is stored with it as Excel stores it.
+        /// </summary>
+        private static HSSFWorkbook Build(Workbook book)
         {
             HSSFWorkbook workbook = new HSSFWorkbook();
             Dictionary<string, ICellStyle> styles = new Dictionary<string, ICellStyle>();
             List<Worksheet> sheets = book.Sheets.All;
+            foreach (Worksheet source in sheets)
+                workbook.CreateSheet(source.Name);
             for (int i = 0; i < sheets.Count; i++)
             {
                 Worksheet source = sheets[i];
-                ISheet sheet = workbook.CreateSheet(source.Name);
+                ISheet sheet = workbook.GetSheetAt(i);
                 if (source.Visible == XlSheetVisibility.xlSheetHidden)
                     workbook.SetSheetHidden(i, SheetState.Hidden);
                 foreach (var format in source.ColumnFormats)
@@ -45,15 +55,21 @@ namespace Microsoft.Office.Interop.Excel
                 workbook.SetActiveSheet(firstVisible);
                 workbook.SetSelectedTab(firstVisible);
             }
-            using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write))
-                workbook.Write(stream);
+            HSSFFormulaEvaluator.EvaluateAllFormulaCells(workbook);
+            return workbook;
         }
 
         /// <summary>
-        /// The sheet's used area as comma-separated text; a field with a comma, quote or line break is quoted.
+        /// The active sheet's used area as comma-separated text of what each cell shows (a formula's result, a
+        /// number or date in its format, as Excel writes it through automation: US English with four-digit
+        /// years); a field with a comma, quote or line break is quoted.
         /// </summary>
-        internal static void SaveCsv(Worksheet sheet, string path)
+        internal static void SaveCsv(Workbook book, string path)
         {
+            Worksheet sheet = book.ActiveSheet;
+            ISheet written = Build(book).GetSheetAt(sheet.Index - 1);
+            IFormulaEvaluator evaluator = written.Workbook.GetCreationHelper().CreateFormulaEvaluator();
+            DataFormatter formatter = new DataFormatter(CultureInfo.InvariantCulture) { Use4DigitYearsInAllDateFormats = true };
             var keys = sheet.CellEntries.Where(p => p.Value.Value != null).Select(p => p.Key).ToList();
             StringBuilder text = new StringBuilder();
             if (keys.Count > 0)
@@ -63,7 +79,8 @@ namespace Microsoft.Office.Interop.Excel
                     List<string> fields = new List<string>();
                     for (int column = keys.Min(k => k.Column); column <= keys.Max(k => k.Column); column++)
                     {
-                        string field = sheet.GetText(row, column);
+                        ICell cell = written.GetRow(row - 1)?.GetCell(column - 1);
+                        string field = cell == null ? "" : formatter.FormatCellValue(cell, evaluator);
                         if (field.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
                             field = "\"" + field.Replace("\"", "\"\"") + "\"";
                         fields.Add(field);
@@ -76,7 +93,9 @@ namespace Microsoft.Office.Interop.Excel
 
         private static void WriteCell(ICell cell, Cell source, ICellStyle style)
         {
-            if (source.Value is string)
+            if (source.Formula)
+                cell.SetCellFormula(((string)source.Value).Substring(1));
+            else if (source.Value is string)
                 cell.SetCellValue((string)source.Value);
             else if (source.Value is bool)
                 cell.SetCellValue((bool)source.Value);

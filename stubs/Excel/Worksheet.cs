@@ -154,15 +154,22 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// As Excel does, text that reads as a number is kept as a number unless the cell is formatted as text (@).
+        /// As Excel does, text that reads as a number is kept as a number, and text that starts with "=" as a
+        /// formula, unless the cell is formatted as text (@). A date gives a General cell the short date format,
+        /// with the time when it has one. A cell of a merged area other than its top left keeps no value.
         /// </summary>
         internal void SetValue(int row, int column, object value)
         {
+            if (merges.Any(m => Inside((row, column), m[0], m[1], m[2], m[3]) && (row != m[0] || column != m[1])))
+                return;
             Cell cell = CellAt(row, column);
             double number;
             if (value is string && cell.Format != "@"
                 && double.TryParse((string)value, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
                 value = number;
+            if (value is DateTime && cell.Format == null)
+                cell.Format = ((DateTime)value).TimeOfDay == TimeSpan.Zero ? "m/d/yy" : "m/d/yy h:mm";
+            cell.Formula = value is string && cell.Format != "@" && ((string)value).StartsWith("=");
             cell.Value = value;
         }
 
@@ -302,11 +309,12 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>
-    /// One cell's value, number format (null is General) and alignment.
+    /// One cell's value (with Formula, a formula's text), number format (null is General) and alignment.
     /// </summary>
     internal class Cell
     {
         public object Value;
+        public bool Formula;
         public string Format;
         public object HorizontalAlignment;
         public object VerticalAlignment;

@@ -57,6 +57,8 @@ public class Jobs : IHttpHandler, IRequiresSessionState
                 excel.OutputFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xls");
                 excel.FileName = "報表.xls";
                 excel.DataTableToExcel(People());
+                excel.SetCellsFormulaR1C1(1, 3, ExcelToExport.ExcelFormat.Decimal);
+                excel.SetCells(new System.Collections.Hashtable { { "2,3", 1234.5 }, { "4,1", new DateTime(2024, 3, 15, 13, 5, 0) }, { "5,1", "=C2*2" } });
                 if (q["format"] == "csv") excel.OutputCSVFile();
                 else excel.OutputExcelFile();
                 break;
