@@ -89,19 +89,22 @@ namespace CoreClassLibrary.Tests
         [Fact]
         public void ExecSP_RunsStoredProcedures()
         {
+            foreach (string column in new[] { "price", "born", "ok", "tiny", "small", "big", "ratio", "g" })
+                db.ExecCmd("drop procedure if exists item_" + column + "; create procedure item_" + column + "(in pid int) " +
+                    "select " + column + " from items where id = pid");
             db.AddParam("@pid", 1);
             Assert.Equal("茶", db.ExecSP_drow("item_by_id")["name"]);
-            Assert.Equal(1, db.ExecSP_oneInt("item_by_id"));
-            Assert.Equal(1L, db.ExecSP_oneLong("item_by_id"));
-            Assert.Equal((short)1, db.ExecSP_oneShort("item_by_id"));
-            Assert.Equal((byte)1, db.ExecSP_oneByte("item_by_id"));
-            Assert.Equal(1m, db.ExecSP_oneDecimal("item_by_id"));
-            Assert.Equal(1.0, db.ExecSP_oneDouble("item_by_id"));
-            Assert.Equal("1", db.ExecSP_oneString("item_by_id"));
-            Assert.Equal(1, Convert.ToInt32(db.ExecSP_one("item_by_id")));
-            Assert.False(db.ExecSP_oneBool("item_by_id"));
-            Assert.Equal(Guid.Empty, db.ExecSP_oneGuid("item_by_id"));
-            Assert.Equal(DateTime.MinValue, db.ExecSP_oneDateTime("item_by_id"));
+            Assert.Equal(200, db.ExecSP_oneInt("item_tiny"));
+            Assert.Equal(1234567890123L, db.ExecSP_oneLong("item_big"));
+            Assert.Equal((short)-7, db.ExecSP_oneShort("item_small"));
+            Assert.Equal((byte)200, db.ExecSP_oneByte("item_tiny"));
+            Assert.Equal(12.34m, db.ExecSP_oneDecimal("item_price"));
+            Assert.Equal(0.25, db.ExecSP_oneDouble("item_ratio"));
+            Assert.Equal("12.34", db.ExecSP_oneString("item_price"));
+            Assert.Equal(12.34m, db.ExecSP_one("item_price"));
+            Assert.True(db.ExecSP_oneBool("item_ok"));
+            Assert.Equal(Key, db.ExecSP_oneGuid("item_g"));
+            Assert.Equal(new DateTime(2024, 2, 29, 13, 5, 7), db.ExecSP_oneDateTime("item_born"));
             Assert.Equal("items", db.ExecSP_dt("item_by_id", "items").TableName);
             using (SqlDataReader reader = db.ExecSP_dr("item_by_id"))
             {
@@ -125,6 +128,47 @@ namespace CoreClassLibrary.Tests
             Assert.Equal(new[] { "茶", "second" }, ds.Tables[0].Rows.Cast<DataRow>().Select(r => r[0]));
             Assert.Equal(42L, Convert.ToInt64(ds.Tables[1].Rows[0][0]));
             Assert.Equal(1, total.Value);
+        }
+
+        [Fact]
+        public void ExecSP_TakesAndReturnsMoneyDateAndTextParameters()
+        {
+            db.ExecCmd("drop procedure if exists typed; create procedure typed(inout m decimal(19,4), inout sm decimal(10,4), inout d date, " +
+                "inout d2 datetime(6), in t text, in nt text) " +
+                "begin set m = m * 2, sm = -sm, d = d + interval 1 day, d2 = d2 + interval 1 second; select concat(t, nt); end");
+            object[] values = { 123456789.1234m, 1234.5678m, new DateTime(2024, 2, 29), new DateTime(2024, 2, 29, 23, 59, 59).AddTicks(1234560) };
+            SqlDbType[] types = { SqlDbType.Money, SqlDbType.SmallMoney, SqlDbType.Date, SqlDbType.DateTime2 };
+            SqlParameter[] output = new[] { "@m", "@sm", "@d", "@d2" }
+                .Select((name, i) => db.AddParam(name, types[i], ParameterDirection.InputOutput)).ToArray();
+            for (int i = 0; i < values.Length; i++) output[i].Value = values[i];
+            db.AddParam("@t", SqlDbType.Text).Value = "text and ";
+            db.AddParam("@nt", SqlDbType.NText).Value = "文字";
+            Assert.Equal("text and 文字", db.ExecSP_oneString("typed"));
+            Assert.Equal(new object[] { 246913578.2468m, -1234.5678m, new DateTime(2024, 3, 1), new DateTime(2024, 3, 1).AddTicks(1234560) },
+                output.Select(p => p.Value));
+        }
+
+        [Fact]
+        public void ExecSP_RoundsADecimalOutputHalfAwayFromZero()
+        {
+            db.ExecCmd("drop procedure if exists half; create procedure half(out d decimal(10,2)) set d = 208.50");
+            SqlParameter d = db.AddParam("@d", SqlDbType.Decimal, ParameterDirection.Output);
+            db.ExecSP("half");
+            Assert.Equal(209m, d.Value);
+        }
+
+        [Fact]
+        public void APooledConnectionStartsAfresh()
+        {
+            SqlConnection.ClearAllPools();
+            MsSqlManager first = new MsSqlManager();
+            first.ExecCmd("create temporary table leftover (id int); set @left = 1; use coretest_reports");
+            first.Dispose();
+            MsSqlManager second = new MsSqlManager();
+            Assert.Equal("coretest 茶", second.ExecCmd_oneString("select concat(database(), ' ', name) from items where id = 1"));
+            Assert.Equal(DBNull.Value, second.ExecCmd_one("select @left"));
+            Assert.Throws<SqlException>(() => second.ExecCmd("select * from coretest.leftover"));
+            second.Dispose();
         }
 
         [Fact]

@@ -13,10 +13,11 @@ namespace SqlServerStandIn
     {
         private const byte SqlBatch = 0x01, Rpc = 0x03, Reply = 0x04, Attention = 0x06, Login7 = 0x10, PreLogin = 0x12;
         private const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
-        private const int PacketSize = 4096;
+        private const int PacketSize = 4096, ResetConnection = 0x08;
 
         private readonly Stream stream;
         private readonly MySqlConnection connection;
+        private string database = "";
 
         public Session(Stream stream, string mariaDb)
         {
@@ -26,13 +27,14 @@ namespace SqlServerStandIn
 
         public void Run()
         {
-            byte type;
+            byte type, status;
             byte[] message;
-            while ((message = ReadMessage(out type)) != null)
+            while ((message = ReadMessage(out type, out status)) != null)
             {
                 TdsWriter reply = new TdsWriter();
                 try
                 {
+                    if ((status & ResetConnection) != 0) Reset(reply);
                     switch (type)
                     {
                         case PreLogin: WritePreLogin(reply); break;
@@ -76,7 +78,7 @@ namespace SqlServerStandIn
         private void LogIn(byte[] login, TdsWriter reply)
         {
             int offset = BitConverter.ToUInt16(login, 68), length = BitConverter.ToUInt16(login, 70);
-            string database = Encoding.Unicode.GetString(login, offset, length * 2);
+            database = Encoding.Unicode.GetString(login, offset, length * 2);
             connection.Open();
             if (database.Length > 0) connection.ChangeDatabase(database);
             reply.EnvChange(1, database.Length > 0 ? database : connection.Database ?? "");
@@ -84,6 +86,17 @@ namespace SqlServerStandIn
             reply.EnvChange(4, PacketSize.ToString());
             reply.LoginAck();
             reply.Done(0xFD, 0, 0, 0);
+        }
+
+        /// <summary>
+        /// SqlClient marks the first request on a connection taken from its pool: as SQL Server does, the session
+        /// starts afresh (no temporary tables, variables or settings), back in the login's database.
+        /// </summary>
+        private void Reset(TdsWriter reply)
+        {
+            connection.ResetConnectionAsync().GetAwaiter().GetResult();
+            if (database.Length > 0) connection.ChangeDatabase(database);
+            reply.ResetConnectionAck();
         }
 
         private void RunBatch(byte[] message, TdsWriter reply)
@@ -157,14 +170,18 @@ namespace SqlServerStandIn
             if (affected >= 0) reply.Done(doneToken, DoneMore | DoneCount, 0, affected);
         }
 
-        private byte[] ReadMessage(out byte type)
+        /// <summary>
+        /// A message of one or more packets; type and status are its first packet's.
+        /// </summary>
+        private byte[] ReadMessage(out byte type, out byte status)
         {
             MemoryStream message = new MemoryStream();
             byte[] header = new byte[8];
-            type = 0;
+            type = status = 0;
             while (true)
             {
                 if (!ReadFully(header)) return null;
+                if (message.Length == 0) status = header[1];
                 type = header[0];
                 byte[] body = new byte[((header[2] << 8) | header[3]) - 8];
                 if (!ReadFully(body)) return null;

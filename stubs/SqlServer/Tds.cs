@@ -9,13 +9,15 @@ using System.Text;
 namespace SqlServerStandIn
 {
     /// <summary>
-    /// A column's or parameter's TDS type: INTN, BITN, FLTN, DATETIMN, GUID and DECIMALN with their byte length,
-    /// NVARCHAR, VARCHAR and VARBINARY with their maximum length (0xFFFF for max, sent in chunks).
+    /// A column's or parameter's TDS type: INTN, BITN, FLTN, MONEYN, DATETIMN, DATEN, DATETIME2N, GUID and DECIMALN
+    /// with their byte length, NVARCHAR, VARCHAR and VARBINARY with their maximum length (0xFFFF for max, sent in
+    /// chunks). TEXT and NTEXT are parameters only.
     /// </summary>
     internal sealed class TdsColumn
     {
         public const byte Guid = 0x24, IntN = 0x26, DecimalN = 0x6A, NumericN = 0x6C, BitN = 0x68, FloatN = 0x6D,
-            DateTimeN = 0x6F, VarBinary = 0xA5, VarChar = 0xA7, Binary = 0xAD, Char = 0xAF, NVarChar = 0xE7, NChar = 0xEF;
+            MoneyN = 0x6E, DateTimeN = 0x6F, Date = 0x28, DateTime2 = 0x2A, Text = 0x23, NText = 0x63,
+            VarBinary = 0xA5, VarChar = 0xA7, Binary = 0xAD, Char = 0xAF, NVarChar = 0xE7, NChar = 0xEF;
 
         public byte Type;
         public int Length;
@@ -105,12 +107,20 @@ namespace SqlServerStandIn
             return Encoding.Unicode.GetString(Bytes(characters * 2));
         }
 
+        /// <summary>
+        /// A TEXT or NTEXT parameter goes on, and back where it is an output, as VARCHAR(max) or NVARCHAR(max).
+        /// </summary>
         public RpcParameter Parameter()
         {
             RpcParameter p = new RpcParameter { Name = Unicode(Byte()) };
             p.Output = (Byte() & 0x01) != 0;
             p.Column = TypeInfo();
             p.Value = Value(p.Column);
+            if (p.Column.Type == TdsColumn.Text || p.Column.Type == TdsColumn.NText)
+            {
+                p.Column.Type = p.Column.Type == TdsColumn.Text ? TdsColumn.VarChar : TdsColumn.NVarChar;
+                p.Column.Length = 0xFFFF;
+            }
             return p;
         }
 
@@ -120,7 +130,18 @@ namespace SqlServerStandIn
             switch (c.Type)
             {
                 case TdsColumn.IntN: case TdsColumn.BitN: case TdsColumn.FloatN: case TdsColumn.DateTimeN: case TdsColumn.Guid:
+                case TdsColumn.MoneyN:
                     c.Length = Byte();
+                    break;
+                case TdsColumn.Date:
+                    c.Length = 3;
+                    break;
+                case TdsColumn.DateTime2:
+                    c.Scale = Byte();
+                    c.Length = 3 + (c.Scale <= 2 ? 3 : c.Scale <= 4 ? 4 : 5);
+                    break;
+                case TdsColumn.Text: case TdsColumn.NText:
+                    Bytes(4 + 5);
                     break;
                 case TdsColumn.DecimalN: case TdsColumn.NumericN:
                     c.Length = Byte();
@@ -142,6 +163,11 @@ namespace SqlServerStandIn
 
         private object Value(TdsColumn c)
         {
+            if (c.Type == TdsColumn.Text || c.Type == TdsColumn.NText)
+            {
+                int count = BitConverter.ToInt32(Bytes(4), 0);
+                return count == -1 ? null : (c.Type == TdsColumn.NText ? Encoding.Unicode : Encoding.Latin1).GetString(Bytes(count));
+            }
             if (c.IsVariable)
             {
                 byte[] bytes = c.Length == 0xFFFF ? Chunks() : Counted();
@@ -166,6 +192,13 @@ namespace SqlServerStandIn
                     return length == 4
                         ? Base.AddDays(BitConverter.ToUInt16(v, 0)).AddMinutes(BitConverter.ToUInt16(v, 2))
                         : Base.AddDays(BitConverter.ToInt32(v, 0)).AddTicks((long)Math.Round(BitConverter.ToUInt32(v, 4) * (TimeSpan.TicksPerSecond / 300.0)));
+                case TdsColumn.MoneyN:
+                    return (length == 4 ? BitConverter.ToInt32(v, 0) : ((long)BitConverter.ToInt32(v, 0) << 32) | BitConverter.ToUInt32(v, 4)) / 10000m;
+                case TdsColumn.Date: case TdsColumn.DateTime2:
+                    byte[] time = new byte[8];
+                    Array.Copy(v, 0, time, 0, length - 3);
+                    return DateTime.MinValue.AddDays(v[length - 3] | v[length - 2] << 8 | v[length - 1] << 16)
+                        .AddTicks(BitConverter.ToInt64(time, 0) * (long)Math.Pow(10, 7 - c.Scale));
                 default:
                     byte[] m = new byte[16];
                     Array.Copy(v, 1, m, 0, length - 1);
@@ -235,6 +268,15 @@ namespace SqlServerStandIn
             UShort(3 + value.Length * 2);
             Byte(type);
             BVarChar(value);
+            Byte(0);
+        }
+
+        public void ResetConnectionAck()
+        {
+            Byte(0xE3);
+            UShort(3);
+            Byte(18);
+            Byte(0);
             Byte(0);
         }
 
@@ -327,7 +369,8 @@ namespace SqlServerStandIn
                 if (c.IsText) Bytes(Collation);
                 return;
             }
-            Byte(c.Length);
+            if (c.Type == TdsColumn.DateTime2) Byte(c.Scale);
+            else if (c.Type != TdsColumn.Date) Byte(c.Length);
             if (c.Type == TdsColumn.DecimalN || c.Type == TdsColumn.NumericN)
             {
                 Byte(c.Precision);
@@ -381,8 +424,18 @@ namespace SqlServerStandIn
                     Bytes(BitConverter.GetBytes((d.Date - Base).Days + (int)(ticks / (300L * 86400))));
                     Bytes(BitConverter.GetBytes((uint)(ticks % (300L * 86400))));
                     break;
+                case TdsColumn.MoneyN:
+                    long units = (long)Math.Round(Convert.ToDecimal(value) * 10000, MidpointRounding.AwayFromZero);
+                    Bytes(c.Length == 4 ? BitConverter.GetBytes((int)units) : BitConverter.GetBytes((int)(units >> 32)));
+                    if (c.Length == 8) Bytes(BitConverter.GetBytes((uint)units));
+                    break;
+                case TdsColumn.Date: case TdsColumn.DateTime2:
+                    DateTime day = Convert.ToDateTime(value);
+                    buffer.Write(BitConverter.GetBytes(day.TimeOfDay.Ticks / (long)Math.Pow(10, 7 - c.Scale)), 0, c.Length - 3);
+                    buffer.Write(BitConverter.GetBytes((day.Date - DateTime.MinValue).Days), 0, 3);
+                    break;
                 default:
-                    decimal m = Math.Round(Convert.ToDecimal(value), c.Scale);
+                    decimal m = Math.Round(Convert.ToDecimal(value), c.Scale, MidpointRounding.AwayFromZero);
                     int[] bits = decimal.GetBits(m);
                     System.Numerics.BigInteger magnitude = new System.Numerics.BigInteger(new decimal(bits[0], bits[1], bits[2], false, 0))
                         * System.Numerics.BigInteger.Pow(10, c.Scale - ((bits[3] >> 16) & 0xFF));
