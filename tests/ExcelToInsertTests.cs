@@ -13,14 +13,6 @@ namespace CoreClassLibrary.Tests
     /// </summary>
     public class ExcelToInsertTests
     {
-        /// <summary>
-        /// As one string: a collection's items compare through the culture, which passes over NUL characters.
-        /// </summary>
-        private static string Header(DataTable dt)
-        {
-            return string.Join(",", dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-        }
-
         private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 
         public ExcelToInsertTests()
@@ -32,6 +24,14 @@ namespace CoreClassLibrary.Tests
         private static string[][] Rows(DataTable dt)
         {
             return dt.Rows.Cast<DataRow>().Select(r => r.ItemArray.Select(v => v.ToString()).ToArray()).ToArray();
+        }
+
+        /// <summary>
+        /// As one string: a collection's items compare through the culture, which passes over NUL characters.
+        /// </summary>
+        private static string Header(DataTable dt)
+        {
+            return string.Join(",", dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
         }
 
         [Fact]

@@ -29,12 +29,10 @@ namespace Microsoft.Office.Interop.Excel
             HSSFWorkbook workbook = new HSSFWorkbook();
             Dictionary<string, ICellStyle> styles = new Dictionary<string, ICellStyle>();
             List<Worksheet> sheets = book.Sheets.All;
-            foreach (Worksheet source in sheets)
-                workbook.CreateSheet(source.Name);
             for (int i = 0; i < sheets.Count; i++)
             {
                 Worksheet source = sheets[i];
-                ISheet sheet = workbook.GetSheetAt(i);
+                ISheet sheet = workbook.CreateSheet(source.Name);
                 if (source.Visible == XlSheetVisibility.xlSheetHidden)
                     workbook.SetSheetHidden(i, SheetState.Hidden);
                 foreach (var format in source.ColumnFormats)

@@ -90,13 +90,14 @@ namespace SqlServerStandIn
 
         /// <summary>
         /// SqlClient marks the first request on a connection taken from its pool: as SQL Server does, the session
-        /// starts afresh (no temporary tables, variables or settings), back in the login's database.
+        /// starts afresh (no temporary tables, variables or settings), back in the login's database, and the reset is
+        /// acknowledged (ENVCHANGE 18, with empty values).
         /// </summary>
         private void Reset(TdsWriter reply)
         {
             connection.ResetConnectionAsync().GetAwaiter().GetResult();
             if (database.Length > 0) connection.ChangeDatabase(database);
-            reply.ResetConnectionAck();
+            reply.EnvChange(18, "");
         }
 
         private void RunBatch(byte[] message, TdsWriter reply)

@@ -271,15 +271,6 @@ namespace SqlServerStandIn
             Byte(0);
         }
 
-        public void ResetConnectionAck()
-        {
-            Byte(0xE3);
-            UShort(3);
-            Byte(18);
-            Byte(0);
-            Byte(0);
-        }
-
         public void CollationChange()
         {
             Byte(0xE3);
@@ -426,8 +417,8 @@ namespace SqlServerStandIn
                     break;
                 case TdsColumn.MoneyN:
                     long units = (long)Math.Round(Convert.ToDecimal(value) * 10000, MidpointRounding.AwayFromZero);
-                    Bytes(c.Length == 4 ? BitConverter.GetBytes((int)units) : BitConverter.GetBytes((int)(units >> 32)));
-                    if (c.Length == 8) Bytes(BitConverter.GetBytes((uint)units));
+                    if (c.Length == 8) Bytes(BitConverter.GetBytes((int)(units >> 32)));
+                    Bytes(BitConverter.GetBytes((uint)units));
                     break;
                 case TdsColumn.Date: case TdsColumn.DateTime2:
                     DateTime day = Convert.ToDateTime(value);
