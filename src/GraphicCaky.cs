@@ -27,7 +27,7 @@ namespace CoreClassLibrary
                 for (int i = 0; i < data.Rows.Count; i++)
                 {
                     sitem[i] = data.Rows[i][0].ToString();
-                    num[i] = (int)data.Rows[i][1];
+                    num[i] = Convert.ToSingle(data.Rows[i][1]);
                 }
             }
             catch
@@ -77,7 +77,10 @@ namespace CoreClassLibrary
             }
             for (i = 0; i < length; i++)
             {
-                angle[i] = 360 * num[i] / total;
+                if (total == 0)
+                    angle[i] = 0;
+                else
+                    angle[i] = 360 * num[i] / total;
             }
             temp = strTitle;
             photo.DrawString(temp, new Font("宋体", 12, FontStyle.Bold), Brushes.Black, new PointF(75, 10));
@@ -88,7 +91,7 @@ namespace CoreClassLibrary
 
             for (i = 0; i < length; i++)
             {
-                if (i == length - 1)
+                if (i == length - 1 && total != 0)
                 {
                     angle[i] = 360 - startangle;
                 }
@@ -111,6 +114,8 @@ namespace CoreClassLibrary
             //save 
             drawing.Save(rs.OutputStream, System.Drawing.Imaging.ImageFormat.Jpeg);
 
+            pen.Dispose();
+            photo.Dispose();
             drawing.Dispose();
         }
 

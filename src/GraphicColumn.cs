@@ -29,7 +29,7 @@ namespace CoreClassLibrary
                 for (int i = 0; i < data.Rows.Count; i++)
                 {
                     sitem[i] = data.Rows[i][0].ToString();
-                    num[i] = (int)data.Rows[i][1];
+                    num[i] = Convert.ToSingle(data.Rows[i][1]);
                 }
             }
             catch
@@ -117,6 +117,8 @@ namespace CoreClassLibrary
             //save 
             drawing.Save(rs.OutputStream, System.Drawing.Imaging.ImageFormat.Jpeg);
 
+            pen.Dispose();
+            photo.Dispose();
             drawing.Dispose();
         }
 

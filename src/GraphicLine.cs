@@ -32,7 +32,7 @@ namespace CoreClassLibrary
                 for (int i = 0; i < data.Rows.Count; i++)
                 {
                     sitem[i] = data.Rows[i][0].ToString();
-                    num[i] = (int)data.Rows[i][1];
+                    num[i] = Convert.ToSingle(data.Rows[i][1]);
                 }
             }
             catch
@@ -150,6 +150,7 @@ namespace CoreClassLibrary
                 photo.DrawString((sitem[i].ToString()), new Font("", 9), Brushes.Black, new Point(width_point - 5, height_wide + 5));
                 Pen item_line = new Pen(System.Drawing.Color.Black);
                 photo.DrawLine(item_line, first, next);
+                item_line.Dispose();
                 first = next;
                 width_point += num_wide;
             }
@@ -158,6 +159,9 @@ namespace CoreClassLibrary
             photo.DrawRectangle(line, 1, 1, m_GWidth - 2, m_GHeight - 2);
             //save 
             drawing.Save(rs.OutputStream, System.Drawing.Imaging.ImageFormat.Jpeg);
+            pen.Dispose();
+            line.Dispose();
+            photo.Dispose();
             drawing.Dispose();
         }
         #endregion

@@ -262,6 +262,7 @@ namespace CoreClassLibrary
             MemoryStream ms = new MemoryStream();                                           //创建内存流
             newImage.Save(ms, ImageFormat.Jpeg);                                            //保存图片到流中
             //对象清理
+            newBrush.Dispose();
             newGrapch.Dispose();
             newImage.Dispose();
 

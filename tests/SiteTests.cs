@@ -107,6 +107,14 @@ namespace CoreClassLibrary.Tests
             }
         }
 
+        [Fact]
+        public void Caky_WithOnlyZeroValuesDrawsNoSlice()
+        {
+            using (Bitmap chart = new Bitmap(new MemoryStream(TestSite.Body(site.Get("job=chart&type=caky&zero=1&source=array")))))
+                Assert.DoesNotContain(Enumerable.Range(0, 100 * 100).Select(i => chart.GetPixel(150 + i % 100, 100 + i / 100)),
+                    p => p.R > 200 && p.G < 60 && p.B < 60 || p.B > 200 && p.R < 60 && p.G < 60);
+        }
+
         [Theory]
         [InlineData("FixSize", 50, 40, 50, 40)]
         [InlineData("FixByWidth", 50, 0, 50, 25)]

@@ -39,7 +39,7 @@ public class Jobs : IHttpHandler, IRequiresSessionState
                 context.Response.Write(new Pager(int.Parse(q["page"]), 10, int.Parse(q["records"])).PagerStrHTML());
                 break;
             case "chart":
-                Chart(q["type"], q["source"] == "table", context.Response);
+                Chart(q["type"], q["source"] == "table", q["zero"] == null ? 1 : 0, context.Response);
                 break;
             case "resize":
                 ImageToolBox.Resize(q["path"], (ImageToolBox.ResizeMode)Enum.Parse(typeof(ImageToolBox.ResizeMode), q["mode"]),
@@ -75,15 +75,15 @@ public class Jobs : IHttpHandler, IRequiresSessionState
         return dt;
     }
 
-    private static void Chart(string type, bool fromTable, HttpResponse response)
+    private static void Chart(string type, bool fromTable, int scale, HttpResponse response)
     {
         DataTable dt = new DataTable();
         dt.Columns.Add("item", typeof(string));
         dt.Columns.Add("value", typeof(int));
-        dt.Rows.Add("A", 3);
-        dt.Rows.Add("B", 5);
+        dt.Rows.Add("A", 3 * scale);
+        dt.Rows.Add("B", 5 * scale);
         string[] items = { "A", "B" };
-        float[] values = { 3, 5 };
+        float[] values = { 3 * scale, 5 * scale };
         if (type == "column")
             (fromTable ? new Graphic.Column("T", 400, 300, dt) : new Graphic.Column("T", 400, 300, items, values)).show(response);
         else if (type == "caky")
