@@ -141,7 +141,7 @@ namespace CoreClassLibrary
         private void Calculate()
         {
             //得到总页数
-            ipagecount = (irecordcount % ipagesize > 0) ? 1 + irecordcount / ipagesize : irecordcount / ipagesize;
+            ipagecount = PageCount;
             //确定当前显示页是否有效？？？
             ipage = ipage > ipagecount ? ipagecount : ipage;
             ipage = ipage < 1 ? 1 : ipage;
@@ -151,6 +151,7 @@ namespace CoreClassLibrary
             //求得当前请求的URL
             string applicationpath = HttpContext.Current.Request.Url.ToString();
             string[] source = applicationpath.Split('?');
+            querystring = "";
             if (source.Length == 2)
             {
                 //分离querystring和scriptfile
@@ -160,7 +161,7 @@ namespace CoreClassLibrary
                 foreach (string param in paramarray)
                 {
                     querystring = (querystring.Length > 2 && param.Length > 0 && !querystring.EndsWith("&")) ? querystring + "&" : querystring;
-                    if (param.ToLower().IndexOf("page=") < 0)
+                    if (!param.ToLower().StartsWith("page="))
                     {
                         //除了page=键值对不要，其余的都要
                         keyvalue = param.Split('=');
@@ -201,7 +202,7 @@ namespace CoreClassLibrary
             {
 
                 sbpagerstr.Append("<a href=\"");
-                sbpagerstr.Append(ScriptFile);
+                sbpagerstr.Append(HttpUtility.HtmlAttributeEncode(ScriptFile));
                 sbpagerstr.Append("page=1\">");
                 sbpagerstr.Append("首頁");
                 sbpagerstr.Append("</a>");
@@ -211,7 +212,7 @@ namespace CoreClassLibrary
             {
 
                 sbpagerstr.Append("<a href=\"");
-                sbpagerstr.Append(ScriptFile);
+                sbpagerstr.Append(HttpUtility.HtmlAttributeEncode(ScriptFile));
                 sbpagerstr.Append("page=");
                 sbpagerstr.Append(prepage);
                 sbpagerstr.Append("\">");
@@ -224,7 +225,7 @@ namespace CoreClassLibrary
                 sbpagerstr.Append("第");
                 sbpagerstr.Append("<select name=\"selectPage\"  id=\"select2\" onchange =\"");
                 sbpagerstr.Append("javascript:location.href ='");
-                sbpagerstr.Append(ScriptFile);
+                sbpagerstr.Append(HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(ScriptFile)));
                 sbpagerstr.Append("page='+ this.value");
                 sbpagerstr.Append("\">");
                 if (ipagecount != 0)
@@ -263,7 +264,7 @@ namespace CoreClassLibrary
             if (ShowPrepageToNextpage)
             {
                 sbpagerstr.Append("<a href=\"");
-                sbpagerstr.Append(ScriptFile);
+                sbpagerstr.Append(HttpUtility.HtmlAttributeEncode(ScriptFile));
                 sbpagerstr.Append("page=");
                 sbpagerstr.Append(nextpage);
                 sbpagerstr.Append("\">");
@@ -274,7 +275,7 @@ namespace CoreClassLibrary
             if (ShowFirstTolast)
             {
                 sbpagerstr.Append("<a href=\"");
-                sbpagerstr.Append(ScriptFile);
+                sbpagerstr.Append(HttpUtility.HtmlAttributeEncode(ScriptFile));
                 sbpagerstr.Append("page=");
                 sbpagerstr.Append(ipagecount);
                 sbpagerstr.Append("\">");

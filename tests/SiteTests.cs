@@ -70,13 +70,24 @@ namespace CoreClassLibrary.Tests
         public void PagerStrHTML_LinksKeepTheOtherQueryValues()
         {
             string html = Text("job=pager&records=95&keyword=a%20b&page=3");
-            string link = "href=\"http://127.0.0.1:" + site.Port + "/jobs.ashx?job=pager&records=95&keyword=a+b&page=";
+            string link = "href=\"http://127.0.0.1:" + site.Port + "/jobs.ashx?job=pager&amp;records=95&amp;keyword=a+b&amp;page=";
             Assert.Contains(link + "1\">首頁</a>", html);
             Assert.Contains(link + "2\">上一頁</a>", html);
             Assert.Contains(link + "4\">下一頁</a>", html);
             Assert.Contains(link + "10\">末頁</a>", html);
             Assert.Contains("<option value=\"3\" selected =selected  >3</option>", html);
             Assert.Contains("<option value=\"10\">10</option></select>", html);
+            string[] twice = html.Split('|');
+            Assert.Equal(twice[0], twice[1]);
+        }
+
+        [Fact]
+        public void PagerStrHTML_EncodesTheAddressForItsAttributes()
+        {
+            string html = Encoding.UTF8.GetString(TestSite.Body(site.Get("job=pager&records=95&page=3", "jobs.ashx/it's")));
+            string address = "http://127.0.0.1:" + site.Port + "/jobs.ashx/it";
+            Assert.Contains("href=\"" + address + "&#39;s?job=pager&amp;records=95&amp;page=10\">末頁</a>", html);
+            Assert.Contains("location.href ='" + address + "\\u0027s?job=pager&amp;records=95&amp;page='+ this.value\"", html);
         }
 
         [Fact]

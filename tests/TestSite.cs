@@ -39,9 +39,9 @@ namespace CoreClassLibrary.Tests
             Assert.StartsWith("Serving", process.StandardOutput.ReadLine());
         }
 
-        public HttpWebResponse Get(string query)
+        public HttpWebResponse Get(string query, string page = "jobs.ashx")
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + Port + "/jobs.ashx?" + query);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + Port + "/" + page + "?" + query);
             request.CookieContainer = Cookies;
             request.Timeout = 60000;
             try

@@ -36,7 +36,8 @@ public class Jobs : IHttpHandler, IRequiresSessionState
                 context.Response.Write("|" + ControlToolBox.RenderHTML(null) + "|");
                 break;
             case "pager":
-                context.Response.Write(new Pager(int.Parse(q["page"]), 10, int.Parse(q["records"])).PagerStrHTML());
+                Pager pager = new Pager(int.Parse(q["page"]), 10, int.Parse(q["records"]));
+                context.Response.Write(pager.PagerStrHTML() + "|" + pager.PagerStrHTML());
                 break;
             case "chart":
                 Chart(q["type"], q["source"] == "table", q["zero"] == null ? 1 : 0, context.Response);
