@@ -253,7 +253,7 @@ namespace CoreClassLibrary
                 str = o.ToString().Trim();
                 // Blank or whitespace-only input returns empty text instead of a bare prefix.
                 if (str.Length == 0) return "";
-                if (str.IndexOf("http://", 0, str.Length - 1) == -1)
+                if (str.IndexOf("http://", 0, str.Length - 1) == -1 && str.IndexOf("https://", 0, str.Length - 1) == -1)
                 {
                     str = str.Insert(0, "http://");
                 }
@@ -290,16 +290,17 @@ namespace CoreClassLibrary
             char[] chArray = input.ToCharArray();
             for (int i = 0; i < chArray.Length; i++)
             {
-                // Every character below 0x7F other than the space moves up by 0xFEE0 into the
-                // full-width block: 'A' (0x41) becomes 0xFF21 and '1' (0x31) becomes 0xFF11.
-                // Characters at or above 0x7F, including Chinese text, are left as they are.
+                // Every visible character from 0x21 to 0x7E moves up by 0xFEE0 into the full-width
+                // block: 'A' (0x41) becomes 0xFF21 and '1' (0x31) becomes 0xFF11. Control
+                // characters such as tabs and line breaks, and characters at or above 0x7F,
+                // including Chinese text, are left as they are.
                 if (chArray[i] == ' ')
                 {
                     // U+3000 is the ideographic space, the full-width counterpart of an ASCII
                     // space.
                     chArray[i] = (char)0x3000;
                 }
-                else if (chArray[i] < 0x7f)
+                else if (chArray[i] > 0x20 && chArray[i] < 0x7f)
                     chArray[i] = ((char)(chArray[i] + 0xfee0));
             }
             return new string(chArray);
@@ -562,10 +563,9 @@ namespace CoreClassLibrary
         /// </summary>
         public static int GetTotalMinutes()
         {
-            // TotalMinutes is fractional, such as 754.5 at 12:34:30. Only the text before the
-            // decimal point is converted, giving 754.
-            string str = System.DateTime.Now.TimeOfDay.TotalMinutes.ToString();
-            str = str.Substring(0, str.IndexOf("."));
+            // TotalMinutes is fractional, such as 754.5 at 12:34:30. Only its whole part is
+            // converted, giving 754.
+            string str = ((int)System.DateTime.Now.TimeOfDay.TotalMinutes).ToString();
             return ToolBox.Change.ToInt(str);
         }
 
@@ -663,10 +663,10 @@ namespace CoreClassLibrary
                     }
                 }
             }
-            // Stripping one outer character from each end returns the unmatched tokens. "a,x"
+            // Stripping one outer separator from each end returns the unmatched tokens. "a,x"
             // against items a and b selects a and returns "x"; if every token matched, the result
             // is an empty string.
-            selval = selval.Substring(1, selval.Length - 2);
+            selval = selval.Substring(separator.Length, selval.Length - 2 * separator.Length);
             return selval;
         }
 
@@ -719,10 +719,9 @@ namespace CoreClassLibrary
         public static string GetDataTableToCSV_FilePath(DataTable UserSearchDT)
         {
             // The file goes to the process temp folder and is named from the current time to the
-            // second. Two exports in the same second share a name, and because append is false the
-            // later one replaces the earlier. The file is not deleted here; the caller gets its
-            // path.
-            string FilePath = Path.GetTempPath() + DateTime.Now.ToString("yyyyMMddHHmmss") + ".csv";
+            // second and a new Guid, so two exports in the same second get files of their own.
+            // The file is not deleted here; the caller gets its path.
+            string FilePath = Path.GetTempPath() + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + Guid.NewGuid().ToString("N") + ".csv";
             StreamWriter sw = new StreamWriter(FilePath, false, Encoding.GetEncoding(950)); //big5的950
 
             string out_str = null;

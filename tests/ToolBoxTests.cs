@@ -1,8 +1,10 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Web.UI.WebControls;
 using Xunit;
 
@@ -26,6 +28,7 @@ namespace CoreClassLibrary.Tests
             Assert.True(ToolBox.Change.ToBool("TRUE"));
             Assert.Equal("http://example.org", ToolBox.Change.ToHttp(" example.org "));
             Assert.Equal("http://a.example", ToolBox.Change.ToHttp("http://a.example"));
+            Assert.Equal("https://a.example", ToolBox.Change.ToHttp("https://a.example"));
             Assert.Equal(guid, ToolBox.Change.ToGuid(guid.ToString("N")));
         }
 
@@ -108,6 +111,17 @@ namespace CoreClassLibrary.Tests
             int before = (int)DateTime.Now.TimeOfDay.TotalMinutes;
             int minutes = DatetimeToolBox.GetTotalMinutes();
             Assert.InRange(minutes, before, (int)DateTime.Now.TimeOfDay.TotalMinutes);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                before = (int)DateTime.Now.TimeOfDay.TotalMinutes;
+                Assert.InRange(DatetimeToolBox.GetTotalMinutes(), before, (int)DateTime.Now.TimeOfDay.TotalMinutes);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 
@@ -161,8 +175,10 @@ namespace CoreClassLibrary.Tests
         public void Csv_ToATempBig5FileAndToText()
         {
             string path = ToolBox.File.GetDataTableToCSV_FilePath(Table());
+            string other = FileToolBox.GetDataTableToCSV_FilePath(new DataTable());
             Assert.Equal(Path.GetTempPath(), Path.GetDirectoryName(path) + Path.DirectorySeparatorChar);
             Assert.Equal(Lines, File.ReadAllLines(path, Encoding.GetEncoding(950)));
+            Assert.Equal(new[] { "" }, File.ReadAllLines(other, Encoding.GetEncoding(950)));
             Assert.Equal(string.Join(Environment.NewLine, Lines) + Environment.NewLine, FileToolBox.GenCSVFileContent(Table()));
             Assert.Equal("", FileToolBox.GenCSVFileContent(new DataTable()));
         }
