@@ -55,12 +55,15 @@ namespace CoreClassLibrary
             //提到邮件优先级
             mailMsg.Priority = priority;
 
-            SmtpClient sc = new SmtpClient(mailServer);
-            sc.UseDefaultCredentials = false;
-            sc.Credentials = new NetworkCredential(userName, password);
-            sc.DeliveryMethod = SmtpDeliveryMethod.Network;
+            using (mailMsg)
+            using (SmtpClient sc = new SmtpClient(mailServer))
+            {
+                sc.UseDefaultCredentials = false;
+                sc.Credentials = new NetworkCredential(userName, password);
+                sc.DeliveryMethod = SmtpDeliveryMethod.Network;
 
-            sc.Send(mailMsg);
+                sc.Send(mailMsg);
+            }
         }
 
 
@@ -102,12 +105,15 @@ namespace CoreClassLibrary
             //提到邮件优先级
             mailMsg.Priority = MailPriority.High;
 
-            SmtpClient sc = new SmtpClient(m_MailServer);
-            sc.UseDefaultCredentials = false;
-            sc.Credentials = new NetworkCredential(m_UserName, m_Password);
-            sc.DeliveryMethod = SmtpDeliveryMethod.Network;
+            using (mailMsg)
+            using (SmtpClient sc = new SmtpClient(m_MailServer))
+            {
+                sc.UseDefaultCredentials = false;
+                sc.Credentials = new NetworkCredential(m_UserName, m_Password);
+                sc.DeliveryMethod = SmtpDeliveryMethod.Network;
 
-            sc.Send(mailMsg);
+                sc.Send(mailMsg);
+            }
         }
         /// <summary>
         /// 发送邮件功能重载方法
@@ -152,12 +158,15 @@ namespace CoreClassLibrary
             //提到邮件优先级
             mailMsg.Priority = priority;
 
-            SmtpClient sc = new SmtpClient(mailServer);
-            sc.UseDefaultCredentials = false;
-            sc.Credentials = new NetworkCredential(userName, password);
-            sc.DeliveryMethod = SmtpDeliveryMethod.Network;
+            using (mailMsg)
+            using (SmtpClient sc = new SmtpClient(mailServer))
+            {
+                sc.UseDefaultCredentials = false;
+                sc.Credentials = new NetworkCredential(userName, password);
+                sc.DeliveryMethod = SmtpDeliveryMethod.Network;
 
-            sc.Send(mailMsg);
+                sc.Send(mailMsg);
+            }
         }
 
 
@@ -197,12 +206,15 @@ namespace CoreClassLibrary
             //提到邮件优先级
             mailMsg.Priority = MailPriority.High;
 
-            SmtpClient sc = new SmtpClient(m_MailServer);
-            sc.UseDefaultCredentials = false;
-            sc.Credentials = new NetworkCredential(m_UserName, m_Password);
-            sc.DeliveryMethod = SmtpDeliveryMethod.Network;
+            using (mailMsg)
+            using (SmtpClient sc = new SmtpClient(m_MailServer))
+            {
+                sc.UseDefaultCredentials = false;
+                sc.Credentials = new NetworkCredential(m_UserName, m_Password);
+                sc.DeliveryMethod = SmtpDeliveryMethod.Network;
 
-            sc.Send(mailMsg);
+                sc.Send(mailMsg);
+            }
         }
         private static bool checkemail(string email)
         {
