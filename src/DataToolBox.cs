@@ -165,7 +165,7 @@ namespace CoreClassLibrary
         /// <param name="OperIndex">操作后的当前行Index</param>
         public static DataTable GetDataRowEnter(DataTable dt, int CurrIndex, int OperIndex)
         {
-            if ((CurrIndex == 0 && OperIndex == -1) || (CurrIndex == (dt.Rows.Count - 1) && OperIndex > dt.Rows.Count))
+            if ((CurrIndex == 0 && OperIndex == -1) || (CurrIndex == (dt.Rows.Count - 1) && OperIndex >= dt.Rows.Count))
             {
                 return dt;
             }
@@ -174,7 +174,7 @@ namespace CoreClassLibrary
                 DataRow DR = dt.NewRow();   //新建一行
                 for (int i = 0; i < dt.Columns.Count; i++)
                 {
-                    DR[i] = dt.Rows[CurrIndex][i].ToString();     //给新行赋当前行的值
+                    DR[i] = dt.Rows[CurrIndex][i];     //给新行赋当前行的值
                 }
                 dt.Rows.RemoveAt(CurrIndex);            //删除当前行
                 dt.Rows.InsertAt(DR, OperIndex);        //插入新行
@@ -220,6 +220,11 @@ namespace CoreClassLibrary
                                 if (item.PropertyType.ToString() == "System.Boolean")
                                 {
                                     item.SetValue(entity, Convert.ToBoolean(dt.Rows[n][i].ToString()), null);
+                                }
+                                Type valueType = Nullable.GetUnderlyingType(item.PropertyType) ?? item.PropertyType;
+                                if (valueType != item.PropertyType || valueType == typeof(long) || valueType == typeof(decimal) || valueType == typeof(double))
+                                {
+                                    item.SetValue(entity, Convert.ChangeType(dt.Rows[n][i], valueType), null);
                                 }
                             }
                             else
@@ -290,7 +295,7 @@ namespace CoreClassLibrary
             {
                 pList.Add(p);
                 //生成dataTable的列。
-                dt.Columns.Add(p.Name, p.PropertyType);
+                dt.Columns.Add(p.Name, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType);
             });
 
             //遍历value的元素
@@ -298,7 +303,7 @@ namespace CoreClassLibrary
             {
                 var row = dt.NewRow();
                 //遍历pList（生成的字段属性），通过get得到item的每一个属性，将值赋值与item的对应行
-                pList.ForEach(p => row[p.Name] = p.GetValue(item, null));
+                pList.ForEach(p => row[p.Name] = p.GetValue(item, null) ?? DBNull.Value);
                 dt.Rows.Add(row);
             }
             //返参

@@ -12,6 +12,9 @@ namespace CoreClassLibrary.Tests
         public string Name { get; set; }
         public DateTime Born { get; set; }
         public bool Ok { get; set; }
+        public long? Big { get; set; }
+        public decimal Price { get; set; }
+        public double Rate { get; set; }
     }
 
     public class DataToolBoxTests
@@ -72,6 +75,11 @@ namespace CoreClassLibrary.Tests
             Assert.Equal(new[] { 2, 1, 3 }, Ids(DataToolBox.GetDataRowEnter(People(3), 1, 0)));
             Assert.Equal(new[] { 1, 3, 2 }, Ids(DataToolBox.GetDataRowEnter(People(3), 1, 2)));
             Assert.Equal(new[] { 1, 2, 3 }, Ids(DataToolBox.GetDataRowEnter(People(3), 0, -1)));
+            DataTable unborn = People(3);
+            unborn.Rows[1]["Born"] = DBNull.Value;
+            DataTable moved = DataToolBox.GetDataRowEnter(unborn, 1, 0);
+            Assert.Equal(new[] { 2, 1, 3 }, Ids(moved));
+            Assert.Equal(DBNull.Value, moved.Rows[0]["Born"]);
         }
 
         [Fact]
@@ -79,12 +87,22 @@ namespace CoreClassLibrary.Tests
         {
             DataTable dt = People(2);
             dt.Rows[1]["Name"] = DBNull.Value;
+            dt.Columns.Add("Big", typeof(long));
+            dt.Columns.Add("Price", typeof(decimal));
+            dt.Columns.Add("Rate", typeof(double));
+            dt.Rows[0]["Big"] = 1234567890123L;
+            dt.Rows[0]["Price"] = 12.34m;
+            dt.Rows[0]["Rate"] = 0.25;
             IList<Person> list = DataToolBox.DataTableToList<Person>(dt);
             Assert.Equal(new[] { 1, 2 }, list.Select(p => p.Id));
             Assert.Equal("p1", list[0].Name);
             Assert.Null(list[1].Name);
             Assert.Equal(new DateTime(2000, 1, 2), list[1].Born);
             Assert.True(list[1].Ok);
+            Assert.Equal(1234567890123L, list[0].Big);
+            Assert.Null(list[1].Big);
+            Assert.Equal(12.34m, list[0].Price);
+            Assert.Equal(0.25, list[0].Rate);
             Assert.Null(DataToolBox.DataTableToList<Person>(null));
 
             List<Person> typed = DataToolBox.ToList<Person>(dt);
@@ -92,9 +110,11 @@ namespace CoreClassLibrary.Tests
             Assert.False(typed[0].Ok);
 
             DataTable back = DataToolBox.ToDataTable(typed);
-            Assert.Equal(new[] { "Id", "Name", "Born", "Ok" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new[] { "Id", "Name", "Born", "Ok", "Big", "Price", "Rate" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(typeof(DateTime), back.Columns["Born"].DataType);
+            Assert.Equal(typeof(long), back.Columns["Big"].DataType);
             Assert.Equal(new[] { 1, 2 }, Ids(back));
+            Assert.Equal(new object[] { 1234567890123L, DBNull.Value }, back.Rows.Cast<DataRow>().Select(r => r["Big"]));
         }
     }
 }
