@@ -20,7 +20,7 @@ namespace CoreClassLibrary
         /// <summary>
        /// 导出的excel名称
        /// </summary>
-        private string outputFile = System.IO.Path.GetTempPath() + DateTime.Now.ToString("yyyyMMddHHmmss") + @".xls";
+        private string outputFile = System.IO.Path.GetTempPath() + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + Guid.NewGuid().ToString("N") + @".xls";
         private object missing = Missing.Value;
         private DateTime beforeTime;
         private DateTime afterTime;
@@ -336,7 +336,7 @@ namespace CoreClassLibrary
                 workSheet = (Excel.Worksheet)workBook.Worksheets.get_Item(beginPageIndex);
                 workSheet.Name = this.sheetPrefixName + "-" + beginPageIndex;
                 DataTableToExcel(ds.Tables[i], top, left, title);
-                ChangeCurrentWorkSheet(beginPageIndex + 1);
+                if (i < ds.Tables.Count - 1) ChangeCurrentWorkSheet(beginPageIndex + 1);
                 beginPageIndex++;
                
             }
@@ -378,7 +378,7 @@ namespace CoreClassLibrary
             range = (Excel.Range)workSheet.Cells[1, 1];
             range = range.get_Resize(rows, columns);
             range.NumberFormat = @"@";
-            range.FormulaArray = arr;
+            range.Value2 = arr;
 
         }
 
@@ -395,7 +395,7 @@ namespace CoreClassLibrary
             range = (Excel.Range)workSheet.Cells[top, left];
             range = range.get_Resize(rows, columns);
             range.NumberFormat = @"@";
-            range.FormulaArray = arr;
+            range.Value2 = arr;
         }
         /// <summary>
        /// 不分页将二维数据导入到Excel中
@@ -734,7 +734,7 @@ namespace CoreClassLibrary
                     strRet = "yyyy-m-d";
                     break;
                 case ExcelFormat.Int32:
-                    strRet = "0.00_ "; 
+                    strRet = "0_ "; 
                     break;
                 case ExcelFormat.String:
                     strRet = "@";
@@ -1187,8 +1187,8 @@ namespace CoreClassLibrary
             {
                 Dispose();
                 GC.Collect();
-                DownLoadFileToExcel("xls");
             }
+            DownLoadFileToExcel("xls");
         }
 
         public void SaveputExcelFile()
@@ -1228,7 +1228,7 @@ namespace CoreClassLibrary
             HttpContext.Current.Response.AddHeader("Content-Disposition", "attachment;FileName=" + HttpUtility.UrlEncode(UploadFile.strFileName(strFileName) + "." + FileExtension, System.Text.Encoding.UTF8));
             HttpContext.Current.Response.WriteFile(outputFile);
             HttpContext.Current.Response.Flush();
-            System.IO.File.Delete(strFileName);
+            System.IO.File.Delete(outputFile);
             HttpContext.Current.Response.End();
         }
 

@@ -91,10 +91,9 @@ namespace CoreClassLibrary.Tests
             ds.Tables.Add(Table(1));
             ds.Tables.Add(Table(2));
             HSSFWorkbook book = Build(x => x.DataSetToExcel(ds));
-            Assert.Equal(new[] { "页-1", "页-2", "Sheet3" }, Names(book));
+            Assert.Equal(new[] { "页-1", "页-2" }, Names(book));
             Assert.Equal(new[] { "Id", "Name" }, Row(book.GetSheetAt(0), 1, 2));
             Assert.Equal(new[] { "2", "p2" }, Row(book.GetSheetAt(1), 3, 2));
-            Assert.Null(book.GetSheetAt(2).GetRow(0));
             Assert.Equal(new[] { "2", "p2" }, Row(Build(x => x.DataSetToExcel(ds, false)).GetSheetAt(1), 2, 2));
             HSSFWorkbook placed = Build(x => x.DataSetToExcel(ds, 2, 3, true));
             Assert.Equal(new[] { "", "", "Id", "Name" }, Row(placed.GetSheetAt(0), 2, 4));
@@ -265,6 +264,21 @@ namespace CoreClassLibrary.Tests
             HSSFPicture picture = (HSSFPicture)((HSSFPatriarch)book.GetSheetAt(0).DrawingPatriarch).Children.Single();
             HSSFClientAnchor anchor = (HSSFClientAnchor)picture.Anchor;
             Assert.Equal(new[] { 1, 1, 3, 4 }, new[] { anchor.Col1, anchor.Row1, anchor.Col2, anchor.Row2 });
+        }
+
+        [Fact]
+        public void SaveputExcelFile_WithoutAPathEachExportHasAFileOfItsOwn()
+        {
+            string prefix = DateTime.Now.ToString("yyyyMMdd");
+            string[] before = Directory.GetFiles(Path.GetTempPath(), prefix + "*.xls");
+            ExcelToExport first = new ExcelToExport(), second = new ExcelToExport();
+            first.DataTableToExcel(Table(1));
+            second.DataTableToExcel(Table(2));
+            first.SaveputExcelFile();
+            second.SaveputExcelFile();
+            string[] saved = Directory.GetFiles(Path.GetTempPath(), prefix + "*.xls").Except(before).ToArray();
+            Assert.Equal(2, saved.Length);
+            Array.ForEach(saved, File.Delete);
         }
 
         [Fact]

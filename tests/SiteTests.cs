@@ -168,16 +168,18 @@ namespace CoreClassLibrary.Tests
         [Fact]
         public void OutputExcelFile_SendsTheSavedWorkbook()
         {
-            HttpWebResponse response = site.Get("job=excel");
+            string file = Guid.NewGuid() + ".xls";
+            HttpWebResponse response = site.Get("job=excel&file=" + file);
             Assert.Equal("attachment;FileName=" + Uri.EscapeDataString("報表.xls"), response.Headers["Content-Disposition"], StringComparer.OrdinalIgnoreCase);
             HSSFWorkbook book = new HSSFWorkbook(new MemoryStream(TestSite.Body(response)));
             Assert.Equal("陳大文", book.GetSheetAt(0).GetRow(1).GetCell(0).StringCellValue);
+            Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), file)));
         }
 
         [Fact]
         public void OutputCSVFile_SendsTheSheetAsCsv()
         {
-            HttpWebResponse response = site.Get("job=excel&format=csv");
+            HttpWebResponse response = site.Get("job=excel&format=csv&file=" + Guid.NewGuid() + ".xls");
             Assert.EndsWith(Uri.EscapeDataString(".csv"), response.Headers["Content-Disposition"]);
             Assert.Equal("姓名,note,\r\n陳大文,\"say \"\"hi\"\", then go\",\"￥1,234.50\"\r\nAmy,,\r\n3/15/2024 13:05,,\r\n2469,,\r\n",
                 Encoding.UTF8.GetString(TestSite.Body(response)));

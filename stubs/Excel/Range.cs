@@ -89,11 +89,6 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        public object FormulaArray
-        {
-            set { Value2 = value; }
-        }
-
         /// <summary>
         /// On whole columns the format also holds for cells written there later.
         /// </summary>

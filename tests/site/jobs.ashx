@@ -55,7 +55,7 @@ public class Jobs : IHttpHandler, IRequiresSessionState
                 break;
             case "excel":
                 ExcelToExport excel = new ExcelToExport();
-                excel.OutputFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xls");
+                excel.OutputFilePath = Path.Combine(Path.GetTempPath(), q["file"]);
                 excel.FileName = "報表.xls";
                 excel.DataTableToExcel(People());
                 excel.SetCellsFormulaR1C1(1, 3, ExcelToExport.ExcelFormat.Decimal);
