@@ -51,8 +51,15 @@ namespace CoreClassLibrary
             OleDbConnection oldcon = new OleDbConnection(this.strConn);
             oldcon.Open();
             //读取中存在的表
-            DataTable sheetNames = oldcon.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
-            oldcon.Close();
+            DataTable sheetNames;
+            try
+            {
+                sheetNames = oldcon.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
+            }
+            finally
+            {
+                oldcon.Close();
+            }
 
             if (sheetNames.Rows.Count < sheetIndex + 1)
             {
@@ -69,8 +76,15 @@ namespace CoreClassLibrary
             OleDbConnection oldcon = new OleDbConnection(this.strConn);
             oldcon.Open();
             //读取中存在的表
-            DataTable sheetNames = oldcon.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
-            oldcon.Close();
+            DataTable sheetNames;
+            try
+            {
+                sheetNames = oldcon.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
+            }
+            finally
+            {
+                oldcon.Close();
+            }
 
             StringBuilder sbSql = new StringBuilder();
             OleDbDataAdapter da = new OleDbDataAdapter();
@@ -94,9 +108,15 @@ namespace CoreClassLibrary
             OleDbConnection oldcon = new OleDbConnection(this.strConn);
             oldcon.Open();
             //读取中存在的表
-            DataTable sheetNames = oldcon.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
-
-            oldcon.Close();
+            DataTable sheetNames;
+            try
+            {
+                sheetNames = oldcon.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
+            }
+            finally
+            {
+                oldcon.Close();
+            }
             foreach (DataRow sheetName in sheetNames.Rows)
             {
                 arrSheetName.Add(sheetName[2]);
