@@ -258,25 +258,27 @@ namespace CoreClassLibrary
         {
             myCmd.CommandType = CommandType.Text;
             myCmd.CommandText = cmd;
-            SqlDataReader myReader = myCmd.ExecuteReader();
-            DataTable dt = ChgDR2DT(myReader);
-            if (dt.Rows.Count > 0)
+            using (SqlDataReader myReader = myCmd.ExecuteReader())
             {
-                DataRow dw = dt.Rows[0];
+                DataTable dt = ChgDR2DT(myReader);
+                if (dt.Rows.Count > 0)
+                {
+                    DataRow dw = dt.Rows[0];
 
-                dt.Dispose();
-                myReader.Close();
-                myReader.Dispose();
+                    dt.Dispose();
+                    myReader.Close();
+                    myReader.Dispose();
 
-                return dw;
-            }
-            else
-            {
-                dt.Dispose();
-                myReader.Close();
-                myReader.Dispose();
+                    return dw;
+                }
+                else
+                {
+                    dt.Dispose();
+                    myReader.Close();
+                    myReader.Dispose();
 
-                return null;
+                    return null;
+                }
             }
         }
 
@@ -305,13 +307,15 @@ namespace CoreClassLibrary
             DataSet mySet = new DataSet();
             myCmd.CommandType = CommandType.Text;
             myCmd.CommandText = cmd;
-            SqlDataReader myReader = myCmd.ExecuteReader();
-            do
+            using (SqlDataReader myReader = myCmd.ExecuteReader())
             {
-                mySet.Tables.Add(ChgDR2DT(myReader));
-            } while (myReader.NextResult());
-            myReader.Close();
-            myReader.Dispose();
+                do
+                {
+                    mySet.Tables.Add(ChgDR2DT(myReader));
+                } while (myReader.NextResult());
+                myReader.Close();
+                myReader.Dispose();
+            }
             return mySet;
         }
         #endregion
@@ -392,25 +396,27 @@ namespace CoreClassLibrary
         {
             myCmd.CommandType = CommandType.StoredProcedure;
             myCmd.CommandText = SpName;
-            SqlDataReader myReader = myCmd.ExecuteReader();
-            DataTable dt = ChgDR2DT(myReader);
-            if (dt.Rows.Count > 0)
+            using (SqlDataReader myReader = myCmd.ExecuteReader())
             {
-                DataRow dw = dt.Rows[0];
+                DataTable dt = ChgDR2DT(myReader);
+                if (dt.Rows.Count > 0)
+                {
+                    DataRow dw = dt.Rows[0];
 
-                dt.Dispose();
-                myReader.Close();
-                myReader.Dispose();
+                    dt.Dispose();
+                    myReader.Close();
+                    myReader.Dispose();
 
-                return dw;
-            }
-            else
-            {
-                dt.Dispose();
-                myReader.Close();
-                myReader.Dispose();
+                    return dw;
+                }
+                else
+                {
+                    dt.Dispose();
+                    myReader.Close();
+                    myReader.Dispose();
 
-                return null;
+                    return null;
+                }
             }
         }
 
@@ -439,13 +445,15 @@ namespace CoreClassLibrary
             DataSet mySet = new DataSet();
             myCmd.CommandType = CommandType.StoredProcedure;
             myCmd.CommandText = SpName;
-            SqlDataReader myReader = myCmd.ExecuteReader();
-            do
+            using (SqlDataReader myReader = myCmd.ExecuteReader())
             {
-                mySet.Tables.Add(ChgDR2DT(myReader));
-            } while (myReader.NextResult());
-            myReader.Close();
-            myReader.Dispose();
+                do
+                {
+                    mySet.Tables.Add(ChgDR2DT(myReader));
+                } while (myReader.NextResult());
+                myReader.Close();
+                myReader.Dispose();
+            }
             return mySet;
         }
         #endregion
