@@ -221,6 +221,7 @@ namespace CoreClassLibrary
                                 {
                                     item.SetValue(entity, Convert.ToBoolean(dt.Rows[n][i].ToString()), null);
                                 }
+                                //可空类型及long、decimal、double按其基础类型转换
                                 Type valueType = Nullable.GetUnderlyingType(item.PropertyType) ?? item.PropertyType;
                                 if (valueType != item.PropertyType || valueType == typeof(long) || valueType == typeof(decimal) || valueType == typeof(double))
                                 {
