@@ -65,9 +65,6 @@ namespace CoreClassLibrary
             float startangle = 0;
             int i, length;
             float[] angle;
-            string temp = "";
-            total = 0f;
-            startangle = 0;
             length = num.Length;
             angle = new float[length];
 
@@ -82,8 +79,7 @@ namespace CoreClassLibrary
                 else
                     angle[i] = 360 * num[i] / total;
             }
-            temp = strTitle;
-            photo.DrawString(temp, new Font("宋体", 12, FontStyle.Bold), Brushes.Black, new PointF(75, 10));
+            photo.DrawString(strTitle, new Font("宋体", 12, FontStyle.Bold), Brushes.Black, new PointF(75, 10));
             photo.DrawString(" ", new Font("宋体", 9), Brushes.Black, new PointF(300, 25));
 
             Point p = new Point(m_GWidth - 90, 40);

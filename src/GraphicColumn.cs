@@ -65,38 +65,32 @@ namespace CoreClassLibrary
 
             ////画图
             float total = 0;			//总数
-            int height, num_wid, itemwidth, i;
-            float height1;
-            float[] height2;
-            string temp = "";
+            int length, num_wid, itemwidth, i;
+            float[] height;
 
             //分配空间		
-            total = 0;
-
             itemwidth = (m_GWidth - 90) / (sitem.Length * 5) * 4;
             num_wid = (m_GWidth - 90) / (sitem.Length * 5) * 3;
-            height1 = 1;
-            height = num.Length;
-            height2 = new float[height];
+            length = num.Length;
+            height = new float[length];
 
-            for (i = 0; i < height; i++)
+            for (i = 0; i < length; i++)
             {
                 total = total + num[i];
             }
-            for (i = 0; i < height; i++)
+            for (i = 0; i < length; i++)
             {
                 if (total == 0)
-                    height2[i] = 0;
+                    height[i] = 0;
                 else
-                    height2[i] = (m_GHeight - 20 * num.Length) * num[i] / total;	//高度  
+                    height[i] = (m_GHeight - 20 * num.Length) * num[i] / total;	//高度  
             }
-            temp = strTitle;
-            photo.DrawString(temp, new Font("宋体", 12, FontStyle.Bold), Brushes.Black, new PointF(75, 10));
+            photo.DrawString(strTitle, new Font("宋体", 12, FontStyle.Bold), Brushes.Black, new PointF(75, 10));
 
             Point p = new Point(m_GWidth - 90, 40);
             Point s = new Point(m_GWidth - 70, 40);
             int zeroheight = m_GHeight - 10;
-            for (i = 0; i < height; i++)
+            for (i = 0; i < length; i++)
             {
                 photo.DrawRectangle(Pens.Black, p.X, p.Y, 20, 10);
                 photo.FillRectangle(new SolidBrush(Graphic.Return_Color(i)), p.X, p.Y, 20, 10);
@@ -104,9 +98,9 @@ namespace CoreClassLibrary
                 p.Y += 15;
                 s.Y += 15;
 
-                photo.DrawRectangle(Pens.Black, i * itemwidth + num_wid, zeroheight - height2[i] * height1, num_wid, height2[i] * height1 + 5);
-                photo.FillRectangle(new SolidBrush(Graphic.Return_Color(i)), i * itemwidth + num_wid, zeroheight - height2[i] * height1, num_wid, height2[i] * height1 + 5);
-                photo.DrawString((num[i].ToString()), new Font("宋体", 9), Brushes.Black, i * itemwidth + num_wid, zeroheight - 25 - height2[i] * height1);//数
+                photo.DrawRectangle(Pens.Black, i * itemwidth + num_wid, zeroheight - height[i], num_wid, height[i] + 5);
+                photo.FillRectangle(new SolidBrush(Graphic.Return_Color(i)), i * itemwidth + num_wid, zeroheight - height[i], num_wid, height[i] + 5);
+                photo.DrawString((num[i].ToString()), new Font("宋体", 9), Brushes.Black, i * itemwidth + num_wid, zeroheight - 25 - height[i]);//数
             }
 
             Pen pen = new Pen(Color.Black, 1);
