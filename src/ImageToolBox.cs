@@ -145,7 +145,7 @@ namespace CoreClassLibrary
                 //-------------------------------------------
                 //第一构造，以最大的方形框装图片，
                 //-------------------------------------------
-                Bitmap pubBitMap = new Bitmap(Convert.ToInt32(newWidth), Convert.ToInt32(newHeight));                                   //公共容器
+                Bitmap pubBitMap = new Bitmap(newWidth, newHeight);                                   //公共容器
                 //-------------------------------------------
                 //第三构造，GDI绘图
                 //-------------------------------------------
@@ -195,7 +195,7 @@ namespace CoreClassLibrary
                 //------------------------------------------------------
                 //最后构造，保存图片
                 //------------------------------------------------------
-                pubGraphics.DrawImage(myBitmap, 0, 0, Convert.ToInt32(newWidth), Convert.ToInt32(newHeight));    //图片绘图
+                pubGraphics.DrawImage(myBitmap, 0, 0, newWidth, newHeight);    //图片绘图
                 pubBitMap.Save(origFilePath, myImageCodecInfo, myEncoderParameters);                            //保存图片
 
                 //------------------------------------------------------
@@ -251,10 +251,10 @@ namespace CoreClassLibrary
             //创建Bitmap
             //----------------------------------------------
             Bitmap newImage = new Bitmap(HttpContext.Current.Server.MapPath(BackImgUrl));      //背景图片
-            Graphics newGrapch = Graphics.FromImage(newImage);                                 //GDI+
+            Graphics newGraphics = Graphics.FromImage(newImage);                               //GDI+
             SolidBrush newBrush = new SolidBrush(color);                                         //填充结图器
 
-            newGrapch.DrawString(code, font, newBrush, x, y);                               //画上验证码
+            newGraphics.DrawString(code, font, newBrush, x, y);                             //画上验证码
 
             //----------------------------------------------
             //写入到响应流中
@@ -263,7 +263,7 @@ namespace CoreClassLibrary
             newImage.Save(ms, ImageFormat.Jpeg);                                            //保存图片到流中
             //对象清理
             newBrush.Dispose();
-            newGrapch.Dispose();
+            newGraphics.Dispose();
             newImage.Dispose();
 
             HttpContext.Current.Response.Clear();
