@@ -76,8 +76,7 @@ namespace CoreClassLibrary
         /// <returns></returns>
         public static DataTable GetNewDataTable(DataTable dt, string condition)
         {
-            DataTable newdt = new DataTable();
-            newdt = dt.Clone();  //此规法克隆表结构             
+            DataTable newdt = dt.Clone();  //此规法克隆表结构             
             DataRow[] tmpdrs = dt.Select(condition);  //利用查询结果(结果类型都一样,属于DataRow类型)
             for (int i = 0; i < tmpdrs.Length; i++)
             {
