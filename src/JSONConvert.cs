@@ -37,9 +37,7 @@ namespace CoreClassLibrary
             using (var stream = new MemoryStream())
             {
                 dataContractJsonSerializer.WriteObject(stream, item);
-                StringBuilder result = new StringBuilder();
-                result.Append(Encoding.UTF8.GetString(stream.ToArray()));
-                return result.ToString();
+                return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
     }
