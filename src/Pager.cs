@@ -155,8 +155,8 @@ namespace CoreClassLibrary
             if (source.Length == 2)
             {
                 //分离querystring和scriptfile
-                scriptfile = source[0].ToString();
-                string[] paramarray = source[1].ToString().Split('&');
+                scriptfile = source[0];
+                string[] paramarray = source[1].Split('&');
                 string[] keyvalue = null;
                 foreach (string param in paramarray)
                 {
