@@ -102,11 +102,10 @@ namespace CoreClassLibrary
 
             Excel.Worksheet sheet = (Excel.Worksheet)workBook.Worksheets.get_Item(SheetIndex);
             Excel.Range range = sheet.get_Range(StartCell, EndCell);
-            Excel.Pictures ps = (Excel.Pictures)sheet.Pictures(Type.Missing);
-            Microsoft.Office.Core.MsoTriState up = MsoTriState.msoFalse;
-            Microsoft.Office.Core.MsoTriState lk = MsoTriState.msoTrue;
+            Microsoft.Office.Core.MsoTriState linkToFile = MsoTriState.msoFalse;
+            Microsoft.Office.Core.MsoTriState saveWithDocument = MsoTriState.msoTrue;
             sheet.Shapes.AddPicture(ImgSrc,
-                                    up, lk,
+                                    linkToFile, saveWithDocument,
                                     Convert.ToSingle(range.Left), Convert.ToSingle(range.Top),
                                     Convert.ToSingle(range.Width), Convert.ToSingle(range.Height));
         }
@@ -527,8 +526,7 @@ namespace CoreClassLibrary
             }
             try
             {
-                Excel.Worksheet sheet = null;
-                sheet = (Excel.Worksheet)workBook.Sheets.get_Item(sheetIndex);
+                Excel.Worksheet sheet = (Excel.Worksheet)workBook.Sheets.get_Item(sheetIndex);
                 sheet.Visible = Excel.XlSheetVisibility.xlSheetHidden;
 
             }
@@ -787,7 +785,6 @@ namespace CoreClassLibrary
         
             string key;
             Excel.Worksheet sheet = null;
-            int index1 = 0;
             try
             {
                 for (index = 1; index <= WorkSheetCount; index++)
@@ -796,7 +793,6 @@ namespace CoreClassLibrary
                     if (workSheet.Name == sheetName)
                     {
                         sheet = workSheet;
-                        index1 = workSheet.Index;
                     }
                 }
 
@@ -1325,7 +1321,7 @@ namespace CoreClassLibrary
         {
             int excess = rowCount % rows;
             if (excess == 0) return rowCount / rows;
-            else return Convert.ToInt32(rowCount / rows) + 1;
+            else return rowCount / rows + 1;
 
         }
         /// <summary>

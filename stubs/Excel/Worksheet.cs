@@ -69,11 +69,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public Shapes Shapes { get; }
 
-        public object Pictures(object Index)
-        {
-            return new Pictures();
-        }
-
         /// <summary>
         /// A range from cell references ("A1", "B2:C3") or Range objects; a missing Cell2 gives Cell1 alone.
         /// </summary>
@@ -335,13 +330,6 @@ namespace Microsoft.Office.Interop.Excel
         public float Top;
         public float Width;
         public float Height;
-    }
-
-    /// <summary>
-    /// What Worksheet.Pictures hands back; ExcelToExport only casts it.
-    /// </summary>
-    public class Pictures
-    {
     }
 
     public class Shapes
