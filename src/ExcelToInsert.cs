@@ -27,11 +27,10 @@ namespace CoreClassLibrary
         /// <returns></returns>
         public DataTable ExcelDataSource(string sheetname)
         {
-            OleDbConnection oldcon = new OleDbConnection(this.strConn);
-            return ExcelToDate(sheetname);
+            return ExcelToDataTable(sheetname);
         }
 
-        private DataTable ExcelToDate(string sheetname)
+        private DataTable ExcelToDataTable(string sheetname)
         {
             OleDbDataAdapter oledbda = new OleDbDataAdapter("select * from [" + (sheetname ?? "").Replace("]", "]]") + "]", this.strConn);
             DataSet ds = new DataSet();
@@ -67,7 +66,7 @@ namespace CoreClassLibrary
             }
 
             sheetname = sheetNames.Rows[sheetIndex][2].ToString();
-            return ExcelToDate(sheetname);
+            return ExcelToDataTable(sheetname);
         }
 
         public DataSet ExcelDataSource()
@@ -86,7 +85,6 @@ namespace CoreClassLibrary
                 oldcon.Close();
             }
 
-            StringBuilder sbSql = new StringBuilder();
             OleDbDataAdapter da = new OleDbDataAdapter();
             string selectSqlTemplate = "SELECT * FROM [{0}]";
             foreach (DataRow drSheetName in sheetNames.Rows)
