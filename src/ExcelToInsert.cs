@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.OleDb;
-using System.Text;
 using System.IO;
 using System.Data.Odbc;
 
